@@ -1,0 +1,60 @@
+namespace KHelperFunctions
+{
+    using System;
+
+    internal class FileLog
+    {
+        public static int ERROR = 1;
+        public static int INFO = 4;
+        public static int WARNING = 2;
+
+        /// <summary>
+        /// Any exception, including a non-boolean setting in Convert.ToBoolean, is swallowed and
+        /// the path read so far is returned.
+        /// </summary>
+        public static string fnLogToFile(string strMessage, int nSeverity = 4, bool bAuditable = false)
+        {
+            string str = "";
+            try
+            {
+                bool flag = false;
+                bool flag2 = false;
+                string str2 = "";
+                if (ConfigReader.ConfigReader.fnReadWebConfigData("enablelogging") != null)
+                {
+                    flag2 = Convert.ToBoolean(ConfigReader.ConfigReader.fnReadWebConfigData("enablelogging"));
+                }
+                if (ConfigReader.ConfigReader.fnReadWebConfigData("logfilepath") != null)
+                {
+                    str2 = ConfigReader.ConfigReader.fnReadWebConfigData("logfilepath");
+                    // The path is returned even when file logging is off, and stays empty when the
+                    // setting is absent.
+                    str = str2;
+                }
+                if (ConfigReader.ConfigReader.fnReadWebConfigData("syslogenabled") != null)
+                {
+                    flag = Convert.ToBoolean(ConfigReader.ConfigReader.fnReadWebConfigData("syslogenabled"));
+                }
+                // File logging needs both enablelogging true and a non-empty logfilepath; system
+                // logging is decided separately, so either, both or neither may run.
+                if (flag2 && !string.IsNullOrEmpty(str2))
+                {
+                    // 0x800 KB is 2048 KB per file, keeping up to 100 backups.
+                    KEventLogger log = new KEventLogger(str2) {
+                        FileSizeInKb = 0x800,
+                        NoOfBackups = 100
+                    };
+                    log.fnLog(strMessage, nSeverity, false, null);
+                }
+                if (flag)
+                {
+                    SysLogger.fnLog(strMessage, nSeverity, bAuditable);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return str;
+        }
+    }
+}
