@@ -132,7 +132,7 @@ namespace AuditLibrary
                 // The decrypted text overwrites strTemp, and everything after this reads the plain
                 // XML. The same key constant is used to decrypt the audit connection string in
                 // AuditLog.
-                KSecure.SymmIOS.Decrypt(strTemp, KSecure.Constants.IOSEXCHANGE, out strTemp);
+                KSecure.SymmIOS.Decrypt(strTemp, KSecure.Constants.IOSEXCHANGE, ref strTemp);
                 XmlDocument objXMLDoc = new XmlDocument();
                 objXMLDoc.XmlResolver = null;
 

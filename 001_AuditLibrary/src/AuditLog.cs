@@ -463,7 +463,7 @@ namespace AuditLibrary
                     {
                         KConfigMgr objConfigMgr = new KConfigMgr(strSecSignFolder, true);
                         string strTempConn = objConfigMgr.fnGetStringValue("audit", "dbconnectionstring", "");
-                        KSecure.SymmIOS.Decrypt(strTempConn, KSecure.Constants.IOSEXCHANGE, out strDBConnString);
+                        KSecure.SymmIOS.Decrypt(strTempConn, KSecure.Constants.IOSEXCHANGE, ref strDBConnString);
                     }
                 }
             }

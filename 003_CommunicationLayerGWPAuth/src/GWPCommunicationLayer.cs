@@ -114,7 +114,7 @@ namespace CommunicationLayer_GWPAuth
                     // The fixed key KSecure.Constants.IOSEXCHANGE is used for every reply here.
                     // The result data is whatever this call writes out, or empty when there was no
                     // response element.
-                    KSecure.SymmIOS.Decrypt(strResultData, KSecure.Constants.IOSEXCHANGE, out strUnencryptedData);
+                    KSecure.SymmIOS.Decrypt(strResultData, KSecure.Constants.IOSEXCHANGE, ref strUnencryptedData);
                 }
 
                
@@ -199,13 +199,13 @@ namespace CommunicationLayer_GWPAuth
                         !String.IsNullOrEmpty(strEncryptedResponseTokenData))
                     {
                         //Decrypt to get the response token
-                        KSecure.SymmIOS.Decrypt(strEncryptedResponseTokenData, strSenderPublicKey, out unEncryptedResponseToken);
+                        KSecure.SymmIOS.Decrypt(strEncryptedResponseTokenData, strSenderPublicKey, ref unEncryptedResponseToken);
 
                         if (unEncryptedResponseToken != null && unEncryptedResponseToken.Length > 0)
                         {
                             //decrypt the response data
-                            string strUnEncryptedData;
-                            KSecure.SymmIOS.Decrypt(strEncryptedReponseData, unEncryptedResponseToken, out strUnEncryptedData);
+                            string strUnEncryptedData = "";
+                            KSecure.SymmIOS.Decrypt(strEncryptedReponseData, unEncryptedResponseToken, ref strUnEncryptedData);
 
                             if (strUnEncryptedData != null && strUnEncryptedData.Length > 0)
                             {

@@ -329,7 +329,7 @@ namespace DaldeRen
 
                 if (bEPFetched)
                 {
-                    SelsaLin.KParameterXmlGenerator parameterXmlGenerator = new SelsaLin.KParameterXmlGenerator();
+                    KHelperFunctions.KParameterXmlGenerator parameterXmlGenerator = new KHelperFunctions.KParameterXmlGenerator();
                     parameterXmlGenerator.fnAddParameter("userid", login_id, true);
 
                     parameterXmlGenerator.fnAddParameter("password",
@@ -787,7 +787,7 @@ namespace DaldeRen
                 // "loginid".
                 string[] sa = strEmailList.Split(',');
 
-                SelsaLin.KParameterXmlGenerator parameterXmlGenerator = new SelsaLin.KParameterXmlGenerator();
+                KHelperFunctions.KParameterXmlGenerator parameterXmlGenerator = new KHelperFunctions.KParameterXmlGenerator();
                 parameterXmlGenerator.fnAddParameter("loginid", strEmailList, true);
                 string commandParams = parameterXmlGenerator.fnGetXml("parameters");
 
@@ -869,7 +869,7 @@ namespace DaldeRen
                 // The endpoint is looked up for the current Username, not for strFrom.
                 bool bEpFetched = fnLoadEndPoints(Username);
 
-                KParameterXmlGenerator parameterXmlGenerator = new KParameterXmlGenerator();
+                KHelperFunctions.KParameterXmlGenerator parameterXmlGenerator = new KHelperFunctions.KParameterXmlGenerator();
                 parameterXmlGenerator.fnAddParameter("to", KSecure.SymmIOS.Encrypt(strRecipients, KSecure.Constants.IOSEXCHANGE), true);
                 parameterXmlGenerator.fnAddParameter("from", KSecure.SymmIOS.Encrypt(strFrom, KSecure.Constants.IOSEXCHANGE), true);
                 parameterXmlGenerator.fnAddParameter("message", KSecure.SymmIOS.Encrypt(strMsg, KSecure.Constants.IOSEXCHANGE), true);
@@ -966,7 +966,7 @@ namespace DaldeRen
                 strEmailsWithTimestamps = strEmailsWithTimestamps.TrimEnd(';');
 
                 //call the webservice with this
-                SelsaLin.KParameterXmlGenerator parameterXmlGenerator = new SelsaLin.KParameterXmlGenerator();
+                KHelperFunctions.KParameterXmlGenerator parameterXmlGenerator = new KHelperFunctions.KParameterXmlGenerator();
                 parameterXmlGenerator.fnAddParameter("strEmailAddressDatePair", strEmailsWithTimestamps, true);
                 string strError = "";
                 string rstr = callWS("KEYS", "GET_ENCRYPTION_KEYS", parameterXmlGenerator.fnGetXml("gwp"), ref strError);
@@ -1204,7 +1204,7 @@ namespace DaldeRen
                     }
                 }
 
-                SelsaLin.KParameterXmlGenerator parameterXmlGenerator = new SelsaLin.KParameterXmlGenerator();
+                KHelperFunctions.KParameterXmlGenerator parameterXmlGenerator = new KHelperFunctions.KParameterXmlGenerator();
 
                 //encrypt the password
                 string strHashedPwd = KSecure.SymmIOS.Encrypt(strAdminPWD, KSecure.Constants.IOSEXCHANGE);
@@ -1391,7 +1391,7 @@ namespace DaldeRen
                 if (retVal == null)
                 {
 
-                    SelsaLin.KParameterXmlGenerator parameterXmlGenerator = new SelsaLin.KParameterXmlGenerator();
+                    KHelperFunctions.KParameterXmlGenerator parameterXmlGenerator = new KHelperFunctions.KParameterXmlGenerator();
                     parameterXmlGenerator.fnAddParameter("userid", username, true);
 
 
@@ -1939,7 +1939,7 @@ namespace DaldeRen
 
                         CodeBehind.fnLogToFile("Calling web service from update public key thread.", KEventLogger.INFORMATION, null);
 
-                        SelsaLin.KParameterXmlGenerator parameterXmlGenerator = new SelsaLin.KParameterXmlGenerator();
+                        KHelperFunctions.KParameterXmlGenerator parameterXmlGenerator = new KHelperFunctions.KParameterXmlGenerator();
                         parameterXmlGenerator.fnAddParameter("strEmailAddressDatePair", strEmails, true);
 
                         KCommunicationsLayer communicationLayer = new KCommunicationsLayer();

@@ -40,7 +40,7 @@ namespace KHelperFunctions
                 if (flag2 && !string.IsNullOrEmpty(str2))
                 {
                     // 0x800 KB is 2048 KB per file, keeping up to 100 backups.
-                    KEventLogger log = new KEventLogger(str2) {
+                    KeyManager.KEventLogger log = new KeyManager.KEventLogger(str2) {
                         FileSizeInKb = 0x800,
                         NoOfBackups = 100
                     };

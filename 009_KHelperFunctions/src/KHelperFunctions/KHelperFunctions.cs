@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using MySql.Data.MySqlClient;
 using MessageBird;
 using MessageBird.Objects;
-using MessageBird.Net.ProxyConfigurationInjector;
 using ConfigReader;
 using System.ComponentModel.DataAnnotations;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Mail;
 using Microsoft.Exchange.WebServices.Data;
-using KConfigManager;
+using PMManager;
 using KSecure;
 using AmazonMailer;
 using System.Net;

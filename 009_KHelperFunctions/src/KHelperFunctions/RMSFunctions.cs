@@ -40,7 +40,7 @@ namespace KHelperFunctions
                     string decryptxt = string.Empty;
                     // A file that cannot be decrypted is only logged; nothing is written and the
                     // call returns false with an empty strerror.
-                    if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, out decryptxt))
+                    if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, ref decryptxt))
                     {
                         KHelper.fnCaptureExceptionToLogs("RMSFunctions", "Application", System.Reflection.MethodInfo.GetCurrentMethod().ToString(), null, "Unable to decrypt the Authorised Data Distribution file");
                     }
@@ -351,7 +351,7 @@ namespace KHelperFunctions
                 {
                     string encXmlData = rdr["xmldata"].ToString();
                     string decXmlData = string.Empty;
-                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, out decXmlData);
+                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, ref decXmlData);
                     // With an empty requester nothing can match, so a new row is always inserted.
                     if (!string.IsNullOrEmpty(strRequester))
                     {
@@ -437,7 +437,7 @@ namespace KHelperFunctions
                     while (rdr.Read())
                     {
                         string encXmlData = rdr["xmldata"].ToString();
-                        SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, out strdecryptXml);
+                        SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, ref strdecryptXml);
                         strdecryptXml = "<request>" + strdecryptXml + "</request>";
 
                     }
@@ -606,7 +606,7 @@ namespace KHelperFunctions
                 {
                     string encXmlData = rdr["xmldata"].ToString();
                     string decXmlData = string.Empty;
-                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, out decXmlData);
+                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, ref decXmlData);
                     // A requestid lookup takes the first row without checking the requester.
                     if (!string.IsNullOrEmpty(requestid))
                     {
@@ -696,7 +696,7 @@ namespace KHelperFunctions
                 {
                     string txt = System.IO.File.ReadAllText(RMSFilePath);
                     string decryptxt = string.Empty;
-                    if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, out decryptxt))
+                    if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, ref decryptxt))
                     {
                         KHelper.fnCaptureExceptionToLogs("RMSFunctions", "Application", System.Reflection.MethodInfo.GetCurrentMethod().ToString(), null, "Unable to decrypt the Authorised Data Distribution file");
                         strerror = "Unable to get the status of file";
@@ -799,7 +799,7 @@ namespace KHelperFunctions
                 {
                     string encXmlData = rdr["xmldata"].ToString();
                     string decXmlData = string.Empty;
-                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, out decXmlData);
+                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, ref decXmlData);
 
 
                     returnvalue = true;
@@ -855,7 +855,7 @@ namespace KHelperFunctions
                             string rmspath = System.IO.Path.Combine(RMSFolderPath, rms);
                             string txt = System.IO.File.ReadAllText(rmspath);
                             string decryptxt = string.Empty;
-                            if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, out decryptxt))
+                            if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, ref decryptxt))
                             {
                                 KHelper.fnCaptureExceptionToLogs("RMSFunctions", "Application", System.Reflection.MethodInfo.GetCurrentMethod().ToString(), null, "Unable to decrypt the Authorised Data Distribution file");
                                 strerror = "Unable to get the status of file";
@@ -910,7 +910,7 @@ namespace KHelperFunctions
                 {
                     string txt = System.IO.File.ReadAllText(RMSFilePath);
                     string decryptxt = string.Empty;
-                    if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, out decryptxt))
+                    if (!SymmIOS.Decrypt(txt, Constants.IOSEXCHANGE, ref decryptxt))
                     {
                         KHelper.fnCaptureExceptionToLogs("RMSFunctions", "Application", System.Reflection.MethodInfo.GetCurrentMethod().ToString(), null, "Unable to decrypt the Authorised Data Distribution file");
                         strerror = "Unable to change the status of file";
@@ -1034,7 +1034,7 @@ namespace KHelperFunctions
                 while (rdr.Read())
                 {
                     string encXmlData = rdr["xmldata"].ToString();
-                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, out strdecryptXml);
+                    SymmIOS.Decrypt(encXmlData, Constants.IOSEXCHANGE, ref strdecryptXml);
                     strdecryptXml = "<request>" + strdecryptXml + "</request>";                 
 
                 }
