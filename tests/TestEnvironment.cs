@@ -1,4 +1,5 @@
 using System.IO;
+using System.Security.Cryptography;
 
 /// <summary>
 /// The folders that tests/App.config names, and the appliance's QuatefenConfig.xml.
@@ -12,6 +13,26 @@ public static class TestEnvironment
         string path = Path.Combine(Root, name);
         Directory.CreateDirectory(path);
         return path;
+    }
+
+    /// <summary>
+    /// A fresh, empty folder under the test root.
+    /// </summary>
+    public static string NewFolder(string name)
+    {
+        string path = Path.Combine(Root, name);
+        if (Directory.Exists(path))
+            Directory.Delete(path, true);
+        return Folder(name);
+    }
+
+    /// <summary>
+    /// An RSA key pair as XML (RSAKeyValue): private first, then public.
+    /// </summary>
+    public static string[] NewKeyPair()
+    {
+        using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
+            return new[] { rsa.ToXmlString(true), rsa.ToXmlString(false) };
     }
 
     public static void WriteApplianceConfig(string sections)

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using KSecure;
-using GALVOLINHandler;
+using GXKHandler;
 using System.Reflection;
 
 
@@ -112,7 +112,7 @@ namespace KeyManager
                             if (!String.IsNullOrEmpty(strPrivateKeyToOpenGALVOLIN) && !String.IsNullOrEmpty(strPasswordToReEncrypt))
                             {
                                 String strError = "";
-                                String strMessagfe = KAdminGALVOLINManager.fnReadDecryptionKeyFromGALVOLIN(strAppPrivateKeyFilePath, strPrivateKeyToOpenGALVOLIN, strEmailAddressOfThePrivateKeyHolder, ref strError);
+                                String strMessagfe = KAdminGXKManager.fnReadDecryptionKeyFromGXK(strAppPrivateKeyFilePath, strPrivateKeyToOpenGALVOLIN, strEmailAddressOfThePrivateKeyHolder, out strError);
 
                                 // Only an empty strError counts as success. An empty extracted key
                                 // with no error still returns "".

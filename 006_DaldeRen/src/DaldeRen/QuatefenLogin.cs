@@ -6,7 +6,7 @@ using System.Xml;
 
 using CommunicationLayer_GWPAuth;
 using KSecure;
-using GALVOLIN;
+using GXK;
 using SelsaLin;
 
 
@@ -1550,7 +1550,7 @@ namespace DaldeRen
             return ret;
         }
 
-        public string getRevocationStatus(GALVOLINFile galvolinFile, string strGALVOLINId)
+        public string getRevocationStatus(GXKFile galvolinFile, string strGALVOLINId)
         {
             string strReturn = "";
             try
