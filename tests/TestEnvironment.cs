@@ -1,5 +1,10 @@
 using System.IO;
 using System.Security.Cryptography;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+// The tests share the folders and the database that tests/App.config names.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// The folders that tests/App.config names, and the appliance's QuatefenConfig.xml.
@@ -33,6 +38,29 @@ public static class TestEnvironment
     {
         using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
             return new[] { rsa.ToXmlString(true), rsa.ToXmlString(false) };
+    }
+
+    public const string ConnectionString = "Server=127.0.0.1;Database=quatefendb;Uid=quatefen;Pwd=quatefen;SslMode=None";
+
+    /// <summary>
+    /// Runs SQL on quatefendb with @p0, @p1... bound to the values; gives the first column of the
+    /// first row.
+    /// </summary>
+    public static object Sql(string sql, params object[] values)
+    {
+        using (MySqlConnection connection = new MySqlConnection(ConnectionString))
+        {
+            connection.Open();
+            MySqlCommand command = new MySqlCommand(sql, connection);
+            for (int i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("@p" + i, values[i]);
+            return command.ExecuteScalar();
+        }
+    }
+
+    public static void RemoveApplianceConfig()
+    {
+        File.Delete(Path.Combine(Folder("appliance"), "QuatefenConfig.xml"));
     }
 
     public static void WriteApplianceConfig(string sections)
