@@ -1,4 +1,8 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
 using System.Security.Cryptography;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -61,6 +65,29 @@ public static class TestEnvironment
     public static void RemoveApplianceConfig()
     {
         File.Delete(Path.Combine(Folder("appliance"), "QuatefenConfig.xml"));
+    }
+
+    /// <summary>
+    /// The raw text of the message that the SMTP server on 127.0.0.1:2525 (.ci/run) stored in its
+    /// maildir with this marker in it; null when none arrives within five seconds.
+    /// </summary>
+    public static string ReceivedMail(string marker)
+    {
+        for (int i = 0; i < 50; i++, Thread.Sleep(100))
+        {
+            string found = Directory.GetFiles("/tmp/backend-smtp/maildir/new").Select(File.ReadAllText).FirstOrDefault(m => m.Contains(marker));
+            if (found != null)
+                return found;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// The message a stand-in (ews, ses, sms) delivered last with this marker in it.
+    /// </summary>
+    public static XElement Delivered(string service, string marker)
+    {
+        return Directory.GetFiles(Folder(Path.Combine("outbox", service))).OrderBy(f => f).Select(XElement.Load).LastOrDefault(m => m.ToString().Contains(marker));
     }
 
     public static void WriteApplianceConfig(string sections)

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Net.Mail;
 using Microsoft.Exchange.WebServices.Data;
-using PMManager;
+using KConfigManager = PMManager;
 using KSecure;
 using AmazonMailer;
 using System.Net;
