@@ -8,7 +8,8 @@ CREATE TABLE IF NOT EXISTS user_master (
 
 CREATE TABLE IF NOT EXISTS keysdata (
     keys_id BIGINT AUTO_INCREMENT PRIMARY KEY,
-    email VARCHAR(255)
+    email VARCHAR(255),
+    status VARCHAR(32)
 );
 
 CREATE TABLE IF NOT EXISTS r_retail_users_keys (
@@ -41,4 +42,9 @@ CREATE TABLE IF NOT EXISTS quatefen_audits (
     newvalue VARCHAR(1024),
     affectedidentity VARCHAR(1024),
     datetime DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS sot_data (
+    keys_id BIGINT,
+    key_version INT
 );

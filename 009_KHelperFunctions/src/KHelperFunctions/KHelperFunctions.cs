@@ -593,6 +593,11 @@ namespace KHelperFunctions
     {
         private static readonly ILog logger = LogManager.GetLogger("Quatefen");
 
+        static SysLogger()
+        {
+            fnInitialize();
+        }
+
         public static void fnInitialize()
         {
             // Search for sys log config file....
