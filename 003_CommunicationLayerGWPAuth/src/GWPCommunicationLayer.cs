@@ -423,6 +423,7 @@ namespace CommunicationLayer_GWPAuth
                 m_objEventArgs.m_strResultData = "";
                 m_objEventArgs.m_bResult = false;
             }
+            e.Cancel = m_objBackgroundWorker.CancellationPending;
         }
 
         private void m_objBackgroundWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -432,8 +433,9 @@ namespace CommunicationLayer_GWPAuth
         private void m_objBackgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             // CancelAsync only sets the pending flag and does not stop the web call that is
-            // already running. Cancelling just stops the callback from being raised.
-            if (!m_objBackgroundWorker.CancellationPending)
+            // already running. Cancelling just stops the callback from being raised; the flag is
+            // cleared before this event, so DoWork hands it on as e.Cancel.
+            if (!e.Cancelled)
             {
                 // CommunicationCompletionCallbackFunctionName must be set before an async command;
                 // otherwise this throws NullReferenceException.
