@@ -24,7 +24,7 @@ namespace GWPServer
         public string Email = "";
         public string PrivateKey = "";
         public string PublicKey = "";
-        public string Modified = "2026-01-01 00:00:00";
+        public string Modified = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
         public string Mode = "Full";
         public List<string> OldPrivateKeys = new List<string>();
         public int LoginTimeoutInMins = 30;
