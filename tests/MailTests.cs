@@ -95,8 +95,10 @@ public class MailTests
         Assert.Contains("Subject: Email Account Verification", TestEnvironment.ReceivedMail(code));
 
         string reference = Marker("ref");
-        Assert.True(KMailManager.sendMail_FileSharedforSigningNotification("owner@corp.com", reference, "Sig", "sig@corp.com", ".pdf", "contract.pdf", "Please sign"));
-        string shared = TestEnvironment.ReceivedMail("Document Shared for Signing");
+        string note = Marker("note");
+        Assert.True(KMailManager.sendMail_FileSharedforSigningNotification("owner@corp.com", reference, "Sig", "sig@corp.com", ".pdf", "contract.pdf", note));
+        string shared = TestEnvironment.ReceivedMail(note);
+        Assert.Contains("Subject: Document Shared for Signing", shared);
         string link = Regex.Match(shared, "href=\"([^\"]+)\"").Groups[1].Value;
         Assert.StartsWith(KMailManager.fnGetManagerURL() + "/SecureSign/ShowCanvas?p=", link);
         string parameters = "";

@@ -3,7 +3,6 @@
 // <appSettings stub_outbox_folder>/<service>/, where a run or a test can read what was sent.
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Xml.Linq;
 
@@ -14,7 +13,7 @@ namespace StubSupport
         public static string fnDeliver(string strService, string strFrom, IEnumerable<string> to, IEnumerable<string> cc, IEnumerable<string> bcc,
             string strSubject, string strBody, bool bIsHtml, IEnumerable<string> attachmentPaths)
         {
-            string strFolder = ConfigurationManager.AppSettings["stub_outbox_folder"];
+            string strFolder = ConfigReader.ConfigReader.fnReadWebConfigData("stub_outbox_folder");
             if (string.IsNullOrEmpty(strFolder))
                 throw new InvalidOperationException("stub_outbox_folder is not set");
             strFolder = Path.Combine(strFolder, strService);
