@@ -14,9 +14,7 @@ namespace KSecure
     {
         public static string Encrypt(string strData, string strKey)
         {
-            if (string.IsNullOrEmpty(strData))
-                return "";
-            return Convert.ToBase64String(Encrypt(Encoding.UTF8.GetBytes(strData), strKey));
+            return Convert.ToBase64String(Encrypt(Encoding.UTF8.GetBytes(strData ?? ""), strKey));
         }
 
         public static bool Decrypt(string strData, string strKey, ref string strResult)
