@@ -1669,7 +1669,7 @@ namespace SelsaLin.AmazonS3
                             sh.setString(stemp);
                             // KeyPath records where the record lives, so fnUpdateAcceptSharedFile
                             // can write it back to the same key.
-                            sh.KeyPath = strPath + "/" + Path.GetFileName(files[i]);
+                            sh.KeyPath = strPath + Path.GetFileName(files[i]);
                             entries.Add(sh);
                         }
                     }
