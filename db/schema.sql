@@ -3,13 +3,25 @@
 
 CREATE TABLE IF NOT EXISTS user_master (
     user_master_id BIGINT AUTO_INCREMENT PRIMARY KEY,
-    loginid VARCHAR(255)
+    loginid VARCHAR(255),
+    name VARCHAR(255),
+    phone1 VARCHAR(64),
+    ip VARCHAR(64),
+    migrated_to_new_version_of_licensing TINYINT(1) DEFAULT 0,
+    feature_disabled_list TEXT,
+    feature_extended_conf_data TEXT
 );
 
 CREATE TABLE IF NOT EXISTS keysdata (
     keys_id BIGINT AUTO_INCREMENT PRIMARY KEY,
     email VARCHAR(255),
-    status VARCHAR(32)
+    status VARCHAR(32),
+    key_type INT DEFAULT 0,
+    invites_sent INT DEFAULT 0,
+    decryptionkey TEXT,
+    invited_by_keys_id BIGINT,
+    created DATETIME,
+    user_group VARCHAR(1024)
 );
 
 CREATE TABLE IF NOT EXISTS r_retail_users_keys (
@@ -24,7 +36,8 @@ CREATE TABLE IF NOT EXISTS domains (
 
 CREATE TABLE IF NOT EXISTS r_domain_keys (
     keys_id BIGINT,
-    domain_id BIGINT
+    domain_id BIGINT,
+    allow_personal_configuration TINYINT(1) DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS quatefen_audits (
@@ -47,4 +60,124 @@ CREATE TABLE IF NOT EXISTS quatefen_audits (
 CREATE TABLE IF NOT EXISTS sot_data (
     keys_id BIGINT,
     key_version INT
+);
+
+CREATE TABLE IF NOT EXISTS temporary_hold (
+    keys_id BIGINT,
+    temporary_reference VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS event_tracking (
+    event_tracking_id BIGINT AUTO_INCREMENT PRIMARY KEY,
+    event_name VARCHAR(255),
+    event_date DATETIME,
+    email VARCHAR(255),
+    account_type VARCHAR(64),
+    domain VARCHAR(255),
+    invited_date DATETIME,
+    invited_by_name VARCHAR(255),
+    invited_by_email VARCHAR(255),
+    status VARCHAR(64),
+    name VARCHAR(255),
+    phone VARCHAR(64),
+    invite_url VARCHAR(1024),
+    keybackup VARCHAR(64),
+    invites_sent INT,
+    ios VARCHAR(64),
+    android VARCHAR(64),
+    windowsmobile VARCHAR(64),
+    outlook VARCHAR(64),
+    mac VARCHAR(64),
+    gwa VARCHAR(64),
+    keys_id BIGINT,
+    geodetails TEXT,
+    ip_for_geo_details VARCHAR(64)
+);
+
+CREATE TABLE IF NOT EXISTS lead_lists (
+    id INT AUTO_INCREMENT PRIMARY KEY,
+    alias VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS leads (
+    id BIGINT AUTO_INCREMENT PRIMARY KEY,
+    email VARCHAR(255) UNIQUE,
+    is_published TINYINT(1),
+    date_identified DATETIME,
+    points INT,
+    date_added DATETIME,
+    date_modified DATETIME,
+    firstname VARCHAR(255),
+    lastname VARCHAR(255),
+    phone VARCHAR(64),
+    quatefen_invited_date VARCHAR(64),
+    quatefen_invited_by VARCHAR(255),
+    quatefen_acceptance_date DATETIME NULL,
+    quatefen_domain VARCHAR(255),
+    quatefen_ip_address VARCHAR(64),
+    quatefen_invites_sent INT,
+    quatefen_invite_url VARCHAR(1024)
+);
+
+CREATE TABLE IF NOT EXISTS lead_lists_leads (
+    lead_id BIGINT,
+    leadlist_id INT,
+    manually_removed TINYINT(1),
+    manually_added TINYINT(1),
+    date_added DATETIME,
+    PRIMARY KEY (lead_id, leadlist_id)
+);
+
+CREATE TABLE IF NOT EXISTS product (
+    product_id BIGINT AUTO_INCREMENT PRIMARY KEY,
+    description VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS corp_license (
+    license_id BIGINT AUTO_INCREMENT PRIMARY KEY,
+    product_id BIGINT,
+    user_master_id BIGINT,
+    status INT DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS license_keys (
+    license_id BIGINT,
+    keys_id BIGINT
+);
+
+CREATE TABLE IF NOT EXISTS features (
+    features_id BIGINT AUTO_INCREMENT PRIMARY KEY,
+    name VARCHAR(255),
+    code VARCHAR(64),
+    category VARCHAR(255),
+    default_enabled_value TINYINT(1),
+    corporate_level TINYINT(1)
+);
+
+CREATE TABLE IF NOT EXISTS product_features (
+    product_id BIGINT,
+    features_id BIGINT
+);
+
+CREATE TABLE IF NOT EXISTS corporate_group_configurations (
+    corporate_user_master_id BIGINT,
+    group_name VARCHAR(255),
+    disabled_feature_codes TEXT,
+    feature_extended_conf_data TEXT
+);
+
+CREATE TABLE IF NOT EXISTS user_configuration (
+    keys_id BIGINT,
+    feature_extended_conf_data TEXT,
+    disabled_feature_codes TEXT
+);
+
+CREATE TABLE IF NOT EXISTS quatefen_configurations (
+    individual_user_license_configuration TEXT,
+    disabled_feature_codes TEXT
+);
+
+CREATE TABLE IF NOT EXISTS corporate_configurations (
+    user_master_id BIGINT,
+    classification TEXT
 );
