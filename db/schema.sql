@@ -9,7 +9,8 @@ CREATE TABLE IF NOT EXISTS user_master (
     ip VARCHAR(64),
     migrated_to_new_version_of_licensing TINYINT(1) DEFAULT 0,
     feature_disabled_list TEXT,
-    feature_extended_conf_data TEXT
+    feature_extended_conf_data TEXT,
+    ishybrid TINYINT(1) DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS keysdata (
@@ -31,7 +32,9 @@ CREATE TABLE IF NOT EXISTS r_retail_users_keys (
 
 CREATE TABLE IF NOT EXISTS domains (
     domain_id BIGINT AUTO_INCREMENT PRIMARY KEY,
-    user_master_id BIGINT
+    user_master_id BIGINT,
+    domain VARCHAR(255),
+    deleted TINYINT(1) DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS r_domain_keys (
@@ -180,4 +183,67 @@ CREATE TABLE IF NOT EXISTS quatefen_configurations (
 CREATE TABLE IF NOT EXISTS corporate_configurations (
     user_master_id BIGINT,
     classification TEXT
+);
+
+CREATE TABLE IF NOT EXISTS gdpr_user_company_info (
+    email VARCHAR(255),
+    metadata BLOB,
+    modified DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS gdpr_groups (
+    gdpr_group_id BIGINT AUTO_INCREMENT PRIMARY KEY,
+    gdpr_group_name VARCHAR(255),
+    gdpr_group_email_id VARCHAR(255),
+    gdpr_corporate_user_id BIGINT
+);
+
+CREATE TABLE IF NOT EXISTS gdpr_group_user (
+    gdpr_group_id BIGINT,
+    gdpr_user_email VARCHAR(255)
+);
+
+CREATE TABLE IF NOT EXISTS rms (
+    requestid VARCHAR(64),
+    gxkid VARCHAR(255),
+    sender VARCHAR(255),
+    xmldata TEXT,
+    creation_date DATETIME,
+    modification_date DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS securesign (
+    email_id VARCHAR(256),
+    metadata LONGBLOB,
+    modified DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS securesign_transactions (
+    email VARCHAR(255),
+    action VARCHAR(255),
+    action_date DATETIME,
+    machine_ip VARCHAR(64),
+    machine_name VARCHAR(255),
+    details LONGTEXT
+);
+
+CREATE TABLE IF NOT EXISTS user_notification (
+    ephemeral_id VARCHAR(255),
+    email_id VARCHAR(255),
+    created_date DATETIME,
+    modified_date DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS onsite_configuration (
+    user_master_id BIGINT,
+    hybrid_point_url VARCHAR(1024)
+);
+
+CREATE TABLE IF NOT EXISTS domain_uploads (
+    domain_uploads_id BIGINT AUTO_INCREMENT PRIMARY KEY,
+    domain VARCHAR(255),
+    gwaentry TEXT,
+    email VARCHAR(255),
+    status INT,
+    hybrid_point_url VARCHAR(1024)
 );

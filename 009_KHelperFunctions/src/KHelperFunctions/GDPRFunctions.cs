@@ -956,7 +956,7 @@ namespace KHelperFunctions
         {
             bool bReturnvalue = false;
             strerror = string.Empty;
-            string strGdpruserPath = Path.Combine(GdprFolderPath,"GDPR");
+            string strGdpruserPath = GdprFolderPath;
             // The backslash is hard-coded, so this path form assumes Windows separators.
             strGdpruserPath += "\\GdprCustomFields.xml";
             try
@@ -1350,13 +1350,13 @@ namespace KHelperFunctions
                         {
                             foreach (XmlNode item in xmlnodelist)
                             {
-                                // The existing name of each file is compared with emailid,
+                                // The existing name of each file is compared with the new name,
                                 // ignoring case. A match stops the add with "File already Exists".
                                 XmlNode xmlemail = item.SelectSingleNode("name");
                                 if (xmlemail != null)
                                 {
                                     string strEmail = xmlemail.InnerText;
-                                    if (strEmail.Equals(emailid, StringComparison.OrdinalIgnoreCase))
+                                    if (strEmail.Equals(name, StringComparison.OrdinalIgnoreCase))
                                     {
                                         strerror = "File already Exists";
                                         return bReturnvalue;
