@@ -9,7 +9,7 @@ using Xunit;
 
 public class MailTests
 {
-    static void MailConfig(int serverType)
+    internal static void MailConfig(int serverType)
     {
         TestEnvironment.WriteApplianceConfig("<general><emailservertype>" + serverType + "</emailservertype>"
             + "<email_html>" + SymmIOS.Encrypt("<div class=\"frame\">$EMAIL_MESSAGE$</div>", Constants.IOSEXCHANGE) + "</email_html>"
