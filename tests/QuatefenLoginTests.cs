@@ -56,6 +56,12 @@ public class QuatefenLoginTests : IDisposable
         Assert.Equal(bob[1], other.m_strKey);
         Assert.Equal(server.Accounts[0].Identities[1].Modified, new Asymm().fnGetPublicIdentity("ann.sales@corp.com", "").m_strTimeStamp);
         Assert.Equal("unregistered", login.fnLoadPublicIdentity("stranger@else.com").m_strKeyStatus);
+
+        new Asymm().fnAddPublicKey("ann@corp.com", new Asymm().fnAddTimeStamptToKeyXML(bob[1], "2020-01-01 00:00:00", "", ""));
+        new Asymm().fnAddPublicKey("gone@else.com", bob[1]);
+        login.fnUpdatePublicKeysFromThread();
+        Assert.Equal(ann[1], new Asymm().fnGetPublicIdentity("ann@corp.com", "").m_strKey);
+        Assert.Null(new Asymm().fnGetPublicIdentity("gone@else.com", ""));
     }
 
     [Fact]

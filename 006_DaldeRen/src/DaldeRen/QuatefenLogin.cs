@@ -1899,7 +1899,7 @@ namespace DaldeRen
 
                         // Strips the directory part of the path in place, so strIDs holds bare
                         // file names once a batch has run.
-                        strIDs[index] = strIDs[index].Substring(strIDs[index].LastIndexOf('\\') + 1);
+                        strIDs[index] = Path.GetFileName(strIDs[index]);
 
                         // Drops the four-character ".gpk" extension to leave the contact id that
                         // names the key file.
