@@ -23,6 +23,17 @@ namespace DevExpress.Web.ASPxGantt {
 	public enum GanttViewType { TenMinutes, Hours, SixHours, Days, Weeks, Months, Quarter, Years }
 	public enum GanttToolbarAlignment { Left, Justify, Right }
 	/// <summary>
+	/// Context-menu commands, numbered as the client commands they run.
+	/// </summary>
+	public enum GanttPopupMenuItemCommand {
+		Add = GanttClientCommand.TaskAddContextItem,
+		NewTask = GanttClientCommand.CreateTask,
+		NewSubTask = GanttClientCommand.CreateSubTask,
+		TaskProperty = GanttClientCommand.TaskInformation,
+		DeleteTask = GanttClientCommand.RemoveTask,
+		DeleteDependency = GanttClientCommand.RemoveDependency
+	}
+	/// <summary>
 	/// January is 0, unlike the 1-based month numbers of DateTime.
 	/// </summary>
 	public enum Month { January, February, March, April, May, June, July, August, September, October, November, December }
@@ -35,6 +46,10 @@ namespace DevExpress.Web.ASPxGantt {
 namespace DevExpress.Web.ASPxGantt.Internal {
 
 	public enum DataSourceEditingMode { Insert, Update, Delete }
+	/// <summary>
+	/// The key field common to every mapping; 0, as the key of each field enum below.
+	/// </summary>
+	public enum GanttFields { ID = 0 }
 	public enum GanttTaskDependencyProperty { ID, PredecessorID, SuccessorID, DependencyType }
 	/// <summary>
 	/// Key and ParentKey describe the task tree; the rest are per-task values.

@@ -475,7 +475,7 @@ namespace DevExpress.Web.ASPxGantt.Internal {
 					Label label = RenderUtils.CreateLabel();
 					label.Text = "Task " + (i + 1).ToString();
 					titleInstance.Controls.Add(label);
-					string posPostfix = Gantt.SettingsGanttView.TaskTitlePosition == GanttTaskTitlePosition.Inner ? "dx-gantt-titleIn" : "dx-gantt-titleOut";
+					string posPostfix = Gantt.SettingsGanttView.TaskTitlePosition == GanttTaskTitlePosition.Inside ? "dx-gantt-titleIn" : "dx-gantt-titleOut";
 					titleInstance.CssClass = "dx-gantt-taskTitle " + posPostfix;
 					mainInstance.Controls.Add(titleInstance);
 				}
