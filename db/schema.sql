@@ -247,3 +247,33 @@ CREATE TABLE IF NOT EXISTS domain_uploads (
     status INT,
     hybrid_point_url VARCHAR(1024)
 );
+
+-- The Gantt example page's tables (example/gantt).
+CREATE TABLE IF NOT EXISTS gantt_tasks (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    ParentID INT NULL,
+    Title VARCHAR(255),
+    `Start` DATETIME,
+    `End` DATETIME,
+    Progress INT,
+    Color VARCHAR(32)
+);
+
+CREATE TABLE IF NOT EXISTS gantt_dependencies (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    PredecessorID INT,
+    SuccessorID INT,
+    DependencyType INT
+);
+
+CREATE TABLE IF NOT EXISTS gantt_resources (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    Name VARCHAR(255),
+    Color VARCHAR(32)
+);
+
+CREATE TABLE IF NOT EXISTS gantt_resource_assignments (
+    ID INT AUTO_INCREMENT PRIMARY KEY,
+    TaskID INT,
+    ResourceID INT
+);

@@ -56,6 +56,17 @@ namespace DevExpress.Web
 
         protected virtual void OnPropertyChanged() { }
 
+        internal void SetDirty()
+        {
+            m_viewState.SetDirty(true);
+            foreach (IStateManager nested in GetStateManagedObjects())
+            {
+                StateManager manager = nested as StateManager;
+                if (manager != null)
+                    manager.SetDirty();
+            }
+        }
+
         internal void CopyStateFrom(StateManager source)
         {
             foreach (string key in source.m_viewState.Keys)
@@ -134,6 +145,7 @@ namespace DevExpress.Web
         private readonly List<CollectionItem> m_items = new List<CollectionItem>();
         private int m_updateLock;
         private bool m_tracking;
+        private bool m_dirty;
 
         public Collection() { }
         public Collection(IWebControlObject owner) { Owner = owner; }
@@ -147,6 +159,8 @@ namespace DevExpress.Web
 
         protected void Changed()
         {
+            if (m_tracking)
+                m_dirty = true;
             if (m_updateLock == 0)
                 OnChanged();
         }
@@ -219,25 +233,43 @@ namespace DevExpress.Web
 
         bool IStateManager.IsTrackingViewState { get { return m_tracking; } }
 
+        /// <summary>
+        /// Items added or removed after tracking began are saved whole, with their types, and
+        /// recreated on load; otherwise only each existing item's changes are saved and loaded.
+        /// </summary>
         void IStateManager.LoadViewState(object state)
         {
             object[] parts = state as object[];
-            if (parts == null)
+            if (parts == null || parts.Length < 2)
                 return;
-            m_items.Clear();
-            for (int i = 0; i < parts.Length; i++)
+            object[] items = (object[])parts[1];
+            if ((bool)parts[0])
             {
-                object[] pair = (object[])parts[i];
-                CollectionItem item = (CollectionItem)Activator.CreateInstance(Type.GetType((string)pair[0]) ?? GetKnownType());
-                ((IStateManager)item).LoadViewState(pair[1]);
-                item.Collection = this;
-                m_items.Add(item);
+                m_items.Clear();
+                foreach (object[] pair in items)
+                {
+                    CollectionItem item = (CollectionItem)Activator.CreateInstance(Type.GetType((string)pair[0]) ?? GetKnownType());
+                    ((IStateManager)item).LoadViewState(pair[1]);
+                    item.Collection = this;
+                    m_items.Add(item);
+                }
+            }
+            else
+            {
+                for (int i = 0; i < items.Length && i < m_items.Count; i++)
+                    ((IStateManager)m_items[i]).LoadViewState(items[i]);
             }
         }
 
         object IStateManager.SaveViewState()
         {
-            return m_items.Select(i => (object)new object[] { i.GetType().AssemblyQualifiedName, ((IStateManager)i).SaveViewState() }).ToArray();
+            if (m_dirty)
+            {
+                foreach (CollectionItem item in m_items)
+                    item.SetDirty();
+                return new object[] { true, m_items.Select(i => (object)new object[] { i.GetType().AssemblyQualifiedName, ((IStateManager)i).SaveViewState() }).ToArray() };
+            }
+            return new object[] { false, m_items.Select(i => ((IStateManager)i).SaveViewState()).ToArray() };
         }
 
         void IStateManager.TrackViewState()
@@ -419,7 +451,8 @@ namespace DevExpress.Web
         public Dictionary<string, object> Properties { get; private set; }
     }
 
-    /// <summary>A web control that builds its child controls in CreateControlHierarchy and can rebuild them at once.</summary>
+    /// <summary>A web control that builds its child controls in CreateControlHierarchy and can rebuild them at once; its markup's inner elements are properties.</summary>
+    [ParseChildren(true), PersistChildren(false)]
     public abstract class ASPxWebControlBase : WebControl
     {
         protected ASPxWebControlBase() : base(HtmlTextWriterTag.Div) { }
@@ -439,12 +472,25 @@ namespace DevExpress.Web
             CreateControlHierarchy();
         }
 
+        /// <summary>Rebuilds the child controls, and those of the framework's controls nested in them, at once.</summary>
         protected internal void RecreateControlHierarchy()
         {
             Controls.Clear();
             ClearControlFields();
             CreateControlHierarchy();
             ChildControlsCreated = true;
+            EnsureNestedControls(this);
+        }
+
+        private static void EnsureNestedControls(Control parent)
+        {
+            foreach (Control child in parent.Controls.Cast<Control>().ToList())
+            {
+                ASPxWebControlBase nested = child as ASPxWebControlBase;
+                if (nested != null)
+                    nested.EnsureChildControls();
+                EnsureNestedControls(child);
+            }
         }
 
         protected internal void ResetControlHierarchy()

@@ -191,7 +191,6 @@ namespace DevExpress.Web.Internal
 
         public static void AssignAttributes(WebControl from, WebControl to)
         {
-            to.ID = from.ID;
             to.ToolTip = from.ToolTip;
             to.TabIndex = from.TabIndex;
             to.AccessKey = from.AccessKey;
