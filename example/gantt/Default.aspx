@@ -55,7 +55,18 @@
             <DeleteParameters><asp:Parameter Name="ID" Type="Int32" /></DeleteParameters>
         </asp:SqlDataSource>
         <asp:SqlDataSource ID="DependenciesSource" runat="server" ConnectionString="<%$ ConnectionStrings:gantt %>" ProviderName="MySql.Data.MySqlClient"
-            SelectCommand="SELECT ID, PredecessorID, SuccessorID, DependencyType FROM gantt_dependencies ORDER BY ID" />
+            SelectCommand="SELECT ID, PredecessorID, SuccessorID, DependencyType FROM gantt_dependencies ORDER BY ID"
+            InsertCommand="INSERT INTO gantt_dependencies (PredecessorID, SuccessorID, DependencyType) VALUES (@PredecessorID, @SuccessorID, @DependencyType)"
+            UpdateCommand="UPDATE gantt_dependencies SET PredecessorID=@PredecessorID, SuccessorID=@SuccessorID, DependencyType=@DependencyType WHERE ID=@ID"
+            DeleteCommand="DELETE FROM gantt_dependencies WHERE ID=@ID">
+            <UpdateParameters>
+                <asp:Parameter Name="PredecessorID" Type="Int32" /><asp:Parameter Name="SuccessorID" Type="Int32" /><asp:Parameter Name="DependencyType" Type="Int32" /><asp:Parameter Name="ID" Type="Int32" />
+            </UpdateParameters>
+            <InsertParameters>
+                <asp:Parameter Name="PredecessorID" Type="Int32" /><asp:Parameter Name="SuccessorID" Type="Int32" /><asp:Parameter Name="DependencyType" Type="Int32" />
+            </InsertParameters>
+            <DeleteParameters><asp:Parameter Name="ID" Type="Int32" /></DeleteParameters>
+        </asp:SqlDataSource>
         <asp:SqlDataSource ID="ResourcesSource" runat="server" ConnectionString="<%$ ConnectionStrings:gantt %>" ProviderName="MySql.Data.MySqlClient"
             SelectCommand="SELECT ID, Name, Color FROM gantt_resources ORDER BY ID" />
         <asp:SqlDataSource ID="AssignmentsSource" runat="server" ConnectionString="<%$ ConnectionStrings:gantt %>" ProviderName="MySql.Data.MySqlClient"

@@ -400,6 +400,8 @@ namespace DevExpress.Web.ASPxTreeList
             return node;
         }
 
+        internal T GetClientState<T>(string key) { return GetClientObjectStateValue<T>(key); }
+
         public TreeListNode FindNodeByKeyValue(string key) { return CreateNodeIterator(false).All.FirstOrDefault(n => n.Key == key); }
 
         protected internal TreeListNodeIterator CreateNodeIterator(bool visibleOnly) { return new TreeListNodeIterator(m_rootNodes, visibleOnly); }
@@ -603,7 +605,47 @@ namespace DevExpress.Web.ASPxTreeList.Internal
             get { return TreeList.Columns.Cast<TreeListColumn>().Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex); }
         }
 
-        private List<TreeListNode> Rows { get { return m_rows ?? (m_rows = TreeList.CreateNodeIterator(true).All.ToList()); } }
+        private List<TreeListNode> Rows { get { return m_rows ?? (m_rows = FilterRows(TreeList.CreateNodeIterator(true).All).ToList()); } }
+
+        /// <summary>
+        /// The nodes that pass the filter row and the search text the client posted in its state
+        /// ("filterRow": field name to text, "searchText"), as handed on to TreeListFilterHelper.
+        /// </summary>
+        private IEnumerable<TreeListNode> FilterRows(IEnumerable<TreeListNode> nodes)
+        {
+            Hashtable filterRow = TreeList.GetClientState<Hashtable>("filterRow");
+            string searchText = TreeList.GetClientState<string>("searchText");
+            if ((filterRow == null || filterRow.Count == 0) && string.IsNullOrEmpty(searchText))
+                return nodes;
+            List<TreeListNode> all = nodes.ToList();
+            TreeListFilterHelper helper = new TreeListFilterHelper(TreeList);
+            if (filterRow != null)
+            {
+                Dictionary<TreeListDataColumn, string> values = AllDataColumns.Where(c => filterRow.ContainsKey(c.FieldName)).ToDictionary(c => c, c => Convert.ToString(filterRow[c.FieldName]));
+                foreach (KeyValuePair<string, CriteriaOperator> criteria in helper.CreateMultiColumnAutoFilter(values))
+                {
+                    ColumnFilterCriteria column = criteria.Value as ColumnFilterCriteria;
+                    if (column != null)
+                        all = all.Where(n => Matches(n[column.FieldName], column.Value)).ToList();
+                }
+            }
+            if (!string.IsNullOrEmpty(searchText))
+            {
+                List<string> fields = helper.GetSearchPanelColumnInfoList().OfType<SearchPanelColumnInfoWrapperBase>().Select(w => w.FieldName).ToList();
+                all = all.Where(n => fields.Any(f => Convert.ToString(n[f], CultureInfo.CurrentCulture).IndexOf(searchText, StringComparison.CurrentCultureIgnoreCase) >= 0)).ToList();
+            }
+            return all;
+        }
+
+        private static bool Matches(object value, object filter)
+        {
+            if (filter == null)
+                return true;
+            string text = filter as string;
+            if (text != null)
+                return Convert.ToString(value, CultureInfo.CurrentCulture).StartsWith(text, StringComparison.CurrentCultureIgnoreCase);
+            return Equals(value, filter);
+        }
 
         /// <summary>The header row of column captions, then one row per visible node with its formatted field values.</summary>
         internal Table CreateDataTable()

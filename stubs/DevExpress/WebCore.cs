@@ -627,13 +627,16 @@ namespace DevExpress.Web
                 ClientObjectState = HtmlConvertor.FromJSON<Hashtable>(json);
         }
 
-        /// <summary>Adds a control made by the framework to the parent and initialises and loads it at once.</summary>
+        /// <summary>
+        /// Adds a control made by the framework to the parent and initialises and loads it at once,
+        /// unless the page's own life cycle does that as the control joins it.
+        /// </summary>
         protected void PrepareUserControl(Control userControl, WebControl parent, string id, bool builtInUserControl)
         {
             userControl.ID = id;
             parent.Controls.Add(userControl);
             DevExpress.Web.Internal.Dialogs.IDialogFormElementRequiresLoad requiresLoad = userControl as DevExpress.Web.Internal.Dialogs.IDialogFormElementRequiresLoad;
-            if (requiresLoad != null)
+            if (requiresLoad != null && parent.Page == null)
             {
                 requiresLoad.ForceInit();
                 requiresLoad.ForceLoad();
@@ -665,7 +668,11 @@ namespace DevExpress.Web
         {
             base.OnInit(e);
             if (Page != null)
+            {
                 Page.RegisterRequiresPostBack(this);
+                if (Page.IsPostBack)
+                    LoadClientObjectState(Page.Request.Form);
+            }
         }
 
         protected override void OnPreRender(EventArgs e)
