@@ -5,12 +5,6 @@ using Xunit;
 
 public class EventTrackingTests
 {
-    static MySqlConnection Open()
-    {
-        MySqlConnection connection = new MySqlConnection(TestEnvironment.ConnectionString);
-        connection.Open();
-        return connection;
-    }
 
     static long Identity(string email, int keyType, long invitedBy, string name)
     {
@@ -39,7 +33,7 @@ public class EventTrackingTests
         created.fnInsertEventTrackingRecordToDB();
         Assert.True(created.event_tracking_id > 0);
 
-        using (MySqlConnection connection = Open())
+        using (MySqlConnection connection = TestEnvironment.Open())
         {
             EventTracking loaded = new EventTracking(created.event_tracking_id, connection);
             Assert.Equal(new[] { EventTracking.NEW_IDENTITY, "new@et.example" }, new[] { loaded.event_name, loaded.email });
@@ -65,7 +59,7 @@ public class EventTrackingTests
     {
         Clean("mautic.example");
         TestEnvironment.Sql("DELETE FROM lead_lists; INSERT INTO lead_lists (id, alias) VALUES (1, 'new-user'), (2, 'new-user-potential'), (3, 'new-user-corporate'), (4, 'live-user-corporate'), (5, 'live-user-individual')");
-        using (MySqlConnection connection = Open())
+        using (MySqlConnection connection = TestEnvironment.Open())
         {
             EventTracking invited = new EventTracking(EventTracking.NEW_IDENTITY, DateTime.UtcNow, "lead@mautic.example", "") { name = "Lee Ad", account_type = 0, domain = "mautic.example" };
             Assert.True(invited.fnUpdateMautic(connection));

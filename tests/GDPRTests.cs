@@ -7,12 +7,6 @@ using Xunit;
 
 public class GDPRTests
 {
-    static MySqlConnection Open()
-    {
-        MySqlConnection connection = new MySqlConnection(TestEnvironment.ConnectionString);
-        connection.Open();
-        return connection;
-    }
 
     static XmlDocument Xml(string text)
     {
@@ -84,14 +78,14 @@ public class GDPRTests
         TestEnvironment.Sql("DELETE FROM gdpr_user_company_info WHERE email='dpo@gdpr.example'");
         Assert.False(GDPRFunctions.fnIsAnyCompanyPresentForGDPR("dpo@gdpr.example"));
         string error;
-        Assert.True(GDPRFunctions.SaveCompanyinfotoXml("dpo@gdpr.example", "Acme", "https://acme.example", "logo.png", out error, Open()));
-        Assert.True(GDPRFunctions.SaveCompanyinfotoXml("dpo@gdpr.example", "Globex", "https://globex.example", "", out error, Open()));
+        Assert.True(GDPRFunctions.SaveCompanyinfotoXml("dpo@gdpr.example", "Acme", "https://acme.example", "logo.png", out error, TestEnvironment.Open()));
+        Assert.True(GDPRFunctions.SaveCompanyinfotoXml("dpo@gdpr.example", "Globex", "https://globex.example", "", out error, TestEnvironment.Open()));
         Assert.True(GDPRFunctions.fnIsAnyCompanyPresentForGDPR("dpo@gdpr.example"));
-        using (MySqlConnection connection = Open())
+        using (MySqlConnection connection = TestEnvironment.Open())
             Assert.Equal(2, Xml(GDPRFunctions.GetGDPRCompanies(connection, "DPO@gdpr.example", out error)).SelectNodes("/companylist/company").Count);
 
-        Assert.True(GDPRFunctions.DeleteUserFromCompanyXml("dpo@gdpr.example", "https://acme.example", out error, Open()));
-        using (MySqlConnection connection = Open())
+        Assert.True(GDPRFunctions.DeleteUserFromCompanyXml("dpo@gdpr.example", "https://acme.example", out error, TestEnvironment.Open()));
+        using (MySqlConnection connection = TestEnvironment.Open())
             Assert.Equal("Globex", Xml(GDPRFunctions.GetGDPRCompanies(connection, "dpo@gdpr.example", out error)).SelectSingleNode("//companyname").InnerText);
     }
 
@@ -103,15 +97,15 @@ public class GDPRTests
             + "INSERT INTO gdpr_groups (gdpr_group_id, gdpr_group_name, gdpr_group_email_id, gdpr_corporate_user_id) VALUES (5101, 'Sales', 'sales@groups.example', 5001), (5102, 'Ops', 'ops@groups.example', 5001);"
             + "INSERT INTO gdpr_group_user VALUES (5101, 'a@groups.example'), (5101, 'b@groups.example'), (5102, 'a@groups.example')");
         string error, result;
-        using (MySqlConnection connection = Open())
+        using (MySqlConnection connection = TestEnvironment.Open())
             Assert.True(GDPRFunctions.GetAllGdprGroups("Owner@groups.example", connection, out error, out result));
         XmlDocument groups = Xml(result);
         Assert.Equal(2, groups.SelectNodes("/grouplist/groupinfo").Count);
         Assert.Equal(2, groups.SelectNodes("/grouplist/groupinfo[name='Sales']/members/member").Count);
 
-        Assert.True(GDPRFunctions.GetAllGdprGroupMembers("Sales,Ops", Open(), out error, out result));
+        Assert.True(GDPRFunctions.GetAllGdprGroupMembers("Sales,Ops", TestEnvironment.Open(), out error, out result));
         Assert.Equal(3, Xml(result).SelectNodes("/members/member").Count);
-        Assert.True(GDPRFunctions.GetGDPRGroupsForMember("A@groups.example", Open(), out error, out result));
+        Assert.True(GDPRFunctions.GetGDPRGroupsForMember("A@groups.example", TestEnvironment.Open(), out error, out result));
         Assert.Equal(2, Xml(result).SelectNodes("/grouplist/name").Count);
     }
 }

@@ -19,12 +19,6 @@ public class MailboxTests
         return new GWAEntry { From = from, Recipients = to, gxkid = gxkid, Subject = "Subject " + gxkid, DateCreated = new DateTime(2026, 6, 1, 9, minute, 0), strPath = "old/path/" + gxkid, strType = "cloud" };
     }
 
-    static MySqlConnection Open()
-    {
-        MySqlConnection connection = new MySqlConnection(TestEnvironment.ConnectionString);
-        connection.Open();
-        return connection;
-    }
 
     [Fact]
     public void MessageIsDeliveredToTheSentAndInboxFoldersOnceAndReadNewestFirst()
@@ -48,8 +42,8 @@ public class MailboxTests
         TestEnvironment.Sql("DELETE FROM domains WHERE domain='hyb.example'; DELETE FROM user_master WHERE user_master_id=6001; DELETE FROM onsite_configuration WHERE user_master_id=6001; DELETE FROM domain_uploads WHERE domain='hyb.example';"
             + "INSERT INTO user_master (user_master_id, loginid, ishybrid) VALUES (6001, 'admin@hyb.example', 1); INSERT INTO domains (user_master_id, domain, deleted) VALUES (6001, 'hyb.example', 0);"
             + "INSERT INTO onsite_configuration VALUES (6001, 'https://hybrid.hyb.example/')");
-        using (MySqlConnection mailDb = Open())
-        using (MySqlConnection mainDb = Open())
+        using (MySqlConnection mailDb = TestEnvironment.Open())
+        using (MySqlConnection mainDb = TestEnvironment.Open())
             Assert.True(mailbox.writeGWAEntryWithHybridCheck(Entry("h1", "ann@corp.com", "dan@hyb.example;bob@corp.com", 3), data, mailDb, mainDb));
         Assert.Single(mailbox.readInbox("bob@corp.com", data));
         Assert.Empty(mailbox.readInbox("dan@hyb.example", data));
@@ -72,8 +66,8 @@ public class MailboxTests
         bool offline = false;
         Assert.True(S3Wrapper.uploadGXKToAWS(file, "eve@corp.com", "S3RVER", "S3RVER", "EUWest1", "quatefen-test", ref offline));
 
-        using (MySqlConnection mailDb = Open())
-        using (MySqlConnection mainDb = Open())
+        using (MySqlConnection mailDb = TestEnvironment.Open())
+        using (MySqlConnection mainDb = TestEnvironment.Open())
             Assert.True(mailbox.writeGWAEntryFromS3("eve@corp.com/Emails/" + id + ".gxk", "S3RVER", "S3RVER", "quatefen-test", "EUWest1", Path.Combine(data, "download.gxk"), DateTime.UtcNow, data, mailDb, mainDb));
         GWAEntry received = mailbox.readInbox("fay@corp.com", data).Single(e => e.gxkid == id);
         Assert.Equal(new[] { "eve@corp.com", "Quarterly figures", "eve@corp.com;fay@corp.com" }, new[] { received.From, received.Subject, received.Recipients });

@@ -4,12 +4,6 @@ using Xunit;
 
 public class RMSTests
 {
-    static MySqlConnection Open()
-    {
-        MySqlConnection connection = new MySqlConnection(TestEnvironment.ConnectionString);
-        connection.Open();
-        return connection;
-    }
 
     [Fact]
     public void FileRequestsAreCreatedReusedListedAndDecided()
@@ -36,19 +30,19 @@ public class RMSTests
     {
         TestEnvironment.Sql("DELETE FROM rms WHERE sender='sender@rms.example'");
         string id, again, error, xml;
-        Assert.True(RMSFunctions.fnAddRMSRequest_Cloud(Open(), "sender@rms.example", "fwd@rms.example", "gxk-2", "audit", "a@b.com", out id, "Q4", "", out error));
-        Assert.True(RMSFunctions.fnAddRMSRequest_Cloud(Open(), "sender@rms.example", "fwd@rms.example", "GXK-2", "audit", "a@b.com", out again, "Q4", "", out error));
+        Assert.True(RMSFunctions.fnAddRMSRequest_Cloud(TestEnvironment.Open(), "sender@rms.example", "fwd@rms.example", "gxk-2", "audit", "a@b.com", out id, "Q4", "", out error));
+        Assert.True(RMSFunctions.fnAddRMSRequest_Cloud(TestEnvironment.Open(), "sender@rms.example", "fwd@rms.example", "GXK-2", "audit", "a@b.com", out again, "Q4", "", out error));
         Assert.Equal(id, again);
         Assert.Equal(1L, TestEnvironment.Sql("SELECT COUNT(*) FROM rms WHERE sender='sender@rms.example'"));
 
-        Assert.True(RMSFunctions.fnChangeRMSStatus_cloud(Open(), "gxk-2", "Approved", id, "", out error));
-        Assert.True(RMSFunctions.fnCheckRMSStatus_Cloud(Open(), "gxk-2", id, "", out error, out xml));
+        Assert.True(RMSFunctions.fnChangeRMSStatus_cloud(TestEnvironment.Open(), "gxk-2", "Approved", id, "", out error));
+        Assert.True(RMSFunctions.fnCheckRMSStatus_Cloud(TestEnvironment.Open(), "gxk-2", id, "", out error, out xml));
         Assert.Contains("<status>Approved</status>", xml);
-        Assert.True(RMSFunctions.fnAllRequestforSender_Cloud(Open(), "SENDER@rms.example", out error, out xml));
+        Assert.True(RMSFunctions.fnAllRequestforSender_Cloud(TestEnvironment.Open(), "SENDER@rms.example", out error, out xml));
         Assert.Contains("<requestid>" + id + "</requestid>", xml);
-        Assert.False(RMSFunctions.fnCheckRMSStatus_Cloud(Open(), "gxk-2", "no-such-id", "", out error, out xml));
+        Assert.False(RMSFunctions.fnCheckRMSStatus_Cloud(TestEnvironment.Open(), "gxk-2", "no-such-id", "", out error, out xml));
         Assert.Equal("There is no request present with the id:no-such-id", error);
-        Assert.True(RMSFunctions.fnCheckRMSStatus_Cloud(Open(), "gxk-2", "", "nobody@rms.example", out error, out xml));
+        Assert.True(RMSFunctions.fnCheckRMSStatus_Cloud(TestEnvironment.Open(), "gxk-2", "", "nobody@rms.example", out error, out xml));
         Assert.Equal("", xml);
     }
 }

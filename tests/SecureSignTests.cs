@@ -16,12 +16,6 @@ public class SecureSignTests
     readonly string reference = "REF-" + Guid.NewGuid().ToString("N").Substring(0, 8);
     readonly List<string> signatories = new List<string> { First, Second };
 
-    static MySqlConnection Open()
-    {
-        MySqlConnection connection = new MySqlConnection(TestEnvironment.ConnectionString);
-        connection.Open();
-        return connection;
-    }
 
     string Metadata(string signType)
     {
@@ -40,7 +34,7 @@ public class SecureSignTests
         string error;
         Assert.True(SecureSignFunctions.fnSaveDocumentMetaData(folder, Owner, Metadata(signType), reference, signatories, out error));
         List<string> firstToSign = signType == "Parallel" ? signatories : signatories.Take(1).ToList();
-        Assert.True(SecureSignFunctions.fnSaveSignatoriesMetaData(folder, Owner, Metadata(signType), reference, firstToSign, out error, Open(), "DOCUMENT_CREATED", "10.0.0.1", "laptop"));
+        Assert.True(SecureSignFunctions.fnSaveSignatoriesMetaData(folder, Owner, Metadata(signType), reference, firstToSign, out error, TestEnvironment.Open(), "DOCUMENT_CREATED", "10.0.0.1", "laptop"));
     }
 
     static string Chunk(string file, string signer, string text, bool last, string declined = "False")
@@ -58,7 +52,7 @@ public class SecureSignTests
     {
         List<string> notify;
         string status, owner;
-        using (MySqlConnection connection = Open())
+        using (MySqlConnection connection = TestEnvironment.Open())
             return SecureSignFunctions.put_document(string.Format(Chunk(file, signer, text, last, declined), reference), folder, out notify, out status, out owner, connection);
     }
 
@@ -77,7 +71,7 @@ public class SecureSignTests
         Assert.True(SecureSignFunctions.fnIsAnyDocumentPresentForSign(First));
         string error;
         string toSign;
-        using (MySqlConnection connection = Open())
+        using (MySqlConnection connection = TestEnvironment.Open())
             toSign = SecureSignFunctions.fnListAllDocumentsNeedToSign(First, reference, out error, connection);
         Assert.Single(SecureSignFunctions.fnGetListofSecureDocumentsfromXML(toSign, First, reference, 2));
         Assert.Equal(1L, TestEnvironment.Sql("SELECT COUNT(*) FROM securesign_transactions WHERE email=@p0 AND action='DOCUMENT_CREATED' AND details LIKE @p1", Owner, "%" + reference + "%"));
@@ -117,11 +111,11 @@ public class SecureSignTests
 
         Create("Sequential");
         string owner, error;
-        Assert.Empty(SecureSignFunctions.fnGetListofSecureDocumentsfromXML(SecureSignFunctions.fnListAllDocumentsNeedToSign(Second, reference, out error, Open()), Second, reference, 2));
-        using (MySqlConnection connection = Open())
+        Assert.Empty(SecureSignFunctions.fnGetListofSecureDocumentsfromXML(SecureSignFunctions.fnListAllDocumentsNeedToSign(Second, reference, out error, TestEnvironment.Open()), Second, reference, 2));
+        using (MySqlConnection connection = TestEnvironment.Open())
             Assert.True(SecureSignFunctions.fnUpdatesignatoriesfromhybridputdoc(connection, reference, First, "False", "", out owner, "pc", "10.0.0.3"));
         Assert.Equal(Owner, owner);
-        string second = SecureSignFunctions.fnListAllDocumentsNeedToSign(Second, reference, out error, Open());
+        string second = SecureSignFunctions.fnListAllDocumentsNeedToSign(Second, reference, out error, TestEnvironment.Open());
         Assert.Equal("Yes", SecureSignFunctions.fnGetListofSecureDocumentsfromXML(second, Second, reference, 2).Single().lstSignatoryInfo.First(x => x.SignatoryEmail == First).SignStatus);
     }
 
@@ -133,13 +127,13 @@ public class SecureSignTests
         Assert.True(SecureSignFunctions.fnEditDocumentMetaData(folder, Metadata("Parallel").Replace("<docsubject>Please sign</docsubject>", "<docsubject>Sign today</docsubject>"), Owner, reference, signatories, new List<string>(), out error));
         Assert.Equal("Sign today", Assert.Single(Created()).document_subject);
 
-        Assert.True(SecureSignFunctions.fnRecallSignatoryDocumnetMetadata(reference, out error, Open(), First + "," + Second));
+        Assert.True(SecureSignFunctions.fnRecallSignatoryDocumnetMetadata(reference, out error, TestEnvironment.Open(), First + "," + Second));
         Assert.True(SecureSignFunctions.fnRecallDocumentMetaData(folder, Owner, reference, out error));
         Assert.Equal("Recalled", Assert.Single(Created()).document_status);
-        using (MySqlConnection connection = Open())
+        using (MySqlConnection connection = TestEnvironment.Open())
             Assert.Empty(SecureSignFunctions.fnGetListofSecureDocumentsfromXML(SecureSignFunctions.fnListAllDocumentsNeedToSign(First, reference, out error, connection), First, reference, 2));
 
-        Assert.True(SecureSignFunctions.fnDeleteSignatoryDocumnetMetadata(reference, out error, Open(), First + "," + Second));
+        Assert.True(SecureSignFunctions.fnDeleteSignatoryDocumnetMetadata(reference, out error, TestEnvironment.Open(), First + "," + Second));
         Assert.True(SecureSignFunctions.fnDeleteDocumentMetaData(folder, Owner, reference, out error));
         Assert.Empty(Created());
     }
@@ -154,12 +148,12 @@ public class SecureSignTests
         Assert.Contains("To: " + First, TestEnvironment.ReceivedMail(message));
 
         TestEnvironment.Sql("DELETE FROM user_notification WHERE email_id LIKE '%@sign.example'");
-        Assert.Equal(1, SecureSignFunctions.update_device_id_for_pushnotification("", First, "device-1", Open()));
-        Assert.Equal(1, SecureSignFunctions.update_device_id_for_pushnotification("", Second, "device-1", Open()));
-        Assert.Equal(1, SecureSignFunctions.update_device_id_for_pushnotification("", Second, "device'2", Open()));
-        Assert.Equal("<ephemeral_id>device-1</ephemeral_id><ephemeral_id>device'2</ephemeral_id>", SecureSignFunctions.get_device_id_for_pushnotification(Second, Open()));
+        Assert.Equal(1, SecureSignFunctions.update_device_id_for_pushnotification("", First, "device-1", TestEnvironment.Open()));
+        Assert.Equal(1, SecureSignFunctions.update_device_id_for_pushnotification("", Second, "device-1", TestEnvironment.Open()));
+        Assert.Equal(1, SecureSignFunctions.update_device_id_for_pushnotification("", Second, "device'2", TestEnvironment.Open()));
+        Assert.Equal("<ephemeral_id>device-1</ephemeral_id><ephemeral_id>device'2</ephemeral_id>", SecureSignFunctions.get_device_id_for_pushnotification(Second, TestEnvironment.Open()));
 
-        Assert.True(SecureSignFunctions.make_entry_in_transactions(First, "audit " + reference, "DOCUMENT_VIEWED", "pc", "10.0.0.4", Open()));
+        Assert.True(SecureSignFunctions.make_entry_in_transactions(First, "audit " + reference, "DOCUMENT_VIEWED", "pc", "10.0.0.4", TestEnvironment.Open()));
         Assert.Equal("10.0.0.4", TestEnvironment.Sql("SELECT machine_ip FROM securesign_transactions WHERE action='DOCUMENT_VIEWED' AND details=@p0", "audit " + reference));
         Assert.Equal("a \"b\" <c> & d", SecureSignFunctions.fnNormalizeStringToXML("a &quot;b&quot; &lt;c&gt; &amp; d"));
         Assert.Equal("&amp; <c>", SecureSignFunctions.fnNormalizeStringToXMLForampersand("&amp; &lt;c&gt;"));

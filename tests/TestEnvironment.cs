@@ -62,6 +62,14 @@ public static class TestEnvironment
         }
     }
 
+    /// <summary>An open connection to quatefendb.</summary>
+    public static MySqlConnection Open()
+    {
+        MySqlConnection connection = new MySqlConnection(ConnectionString);
+        connection.Open();
+        return connection;
+    }
+
     public static void RemoveApplianceConfig()
     {
         File.Delete(Path.Combine(Folder("appliance"), "QuatefenConfig.xml"));
