@@ -64,6 +64,14 @@ public class CommunicationLayerTests : IDisposable
         Assert.True(received.m_bResult);
         Assert.Contains(server.GWPUrl, received.m_strResultData);
 
+        KCommunicationsLayer gwp = new KCommunicationsLayer { GWPWebServiceURL = server.GWPUrl };
+        ManualResetEventSlim gwpDone = new ManualResetEventSlim();
+        KCommEventArgs gwpReceived = null;
+        gwp.CommunicationCompletionCallbackFunctionName = (sender, e) => { gwpReceived = (KCommEventArgs)e; gwpDone.Set(); };
+        gwp.fnExecuteCommand_Async_GWP("CLIENT", "GET_SERVICE_POINT", "<parameters><loginid>ann@corp.com</loginid></parameters>");
+        Assert.True(gwpDone.Wait(10000));
+        Assert.True(gwpReceived.m_bResult, gwpReceived.m_strMessage);
+
         KCommunicationsLayer cancelled = new KCommunicationsLayer { GWPSecureWebServiceURL = server.SecureUrl };
         bool called = false;
         cancelled.CommunicationCompletionCallbackFunctionName = (sender, e) => called = true;
