@@ -413,10 +413,16 @@ namespace CommunicationLayer_GWPAuth
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 objGWPSecureService.Timeout = m_nTimeOut;
+                string strXMLResult;
                 // The GWP service answers in its own SOAP namespace, so the async GWP command uses its client.
-                GWPService.GWPService objGWPService = new GWPService.GWPService { Url = m_strServiceURL, Timeout = m_nTimeOut };
-                if (m_strServiceURL == m_strGWPWebServiceURL) fnSetCredentialsAndProxyGWP(objGWPService);
-                string strXMLResult = m_strServiceURL == m_strGWPWebServiceURL ? objGWPService.fnExecuteCommand(m_strObjectName, m_strCommand, m_strXMLParameters) : objGWPSecureService.fnExecuteCommand(m_strObjectName, m_strCommand, m_strXMLParameters);
+                if (m_strServiceURL == m_strGWPWebServiceURL)
+                {
+                    GWPService.GWPService objGWPService = new GWPService.GWPService { Url = m_strServiceURL, Timeout = m_nTimeOut };
+                    fnSetCredentialsAndProxyGWP(objGWPService);
+                    strXMLResult = objGWPService.fnExecuteCommand(m_strObjectName, m_strCommand, m_strXMLParameters);
+                }
+                else
+                    strXMLResult = objGWPSecureService.fnExecuteCommand(m_strObjectName, m_strCommand, m_strXMLParameters);
 
                 m_objEventArgs.fnParseResult(strXMLResult);
             }
