@@ -395,26 +395,17 @@ namespace DevExpress.Web
 
         public MenuItem MenuItem { get; private set; }
 
-        public MenuItem FindByName(string name)
-        {
-            foreach (MenuItem item in this)
-            {
-                if (item.Name == name)
-                    return item;
-                MenuItem found = item.Items.FindByName(name);
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
+        public MenuItem FindByName(string name) { return Find(item => item.Name == name); }
 
-        public MenuItem FindByText(string text)
+        public MenuItem FindByText(string text) { return Find(item => item.Text == text); }
+
+        MenuItem Find(Func<MenuItem, bool> match)
         {
             foreach (MenuItem item in this)
             {
-                if (item.Text == text)
+                if (match(item))
                     return item;
-                MenuItem found = item.Items.FindByText(text);
+                MenuItem found = item.Items.Find(match);
                 if (found != null)
                     return found;
             }
