@@ -55,7 +55,7 @@ public class GanttPageTests : IClassFixture<GanttSiteFixture>
 
     string Get() { return m_site.Client.GetStringAsync(m_site.Url).Result; }
 
-    /// <summary>A postback, or with a callback argument a callback, carrying the controls' client states.</summary>
+    /// <summary>A postback, or with a callback argument a callback, carrying the controls' client states (a name holding "$" is posted as it is).</summary>
     string Post(string callbackArgument, params string[] states)
     {
         string page = Get();
@@ -66,7 +66,7 @@ public class GanttPageTests : IClassFixture<GanttSiteFixture>
             form.Add(Pair("__CALLBACKPARAM", callbackArgument));
         }
         for (int i = 0; i + 1 < states.Length; i += 2)
-            form.Add(Pair(states[i] + "$State", states[i + 1]));
+            form.Add(Pair(states[i].Contains("$") ? states[i] : states[i] + "$State", states[i + 1]));
         return m_site.Client.PostAsync(m_site.Url, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
     }
 
@@ -95,11 +95,14 @@ public class GanttPageTests : IClassFixture<GanttSiteFixture>
     }
 
     [Fact]
-    public void TaskListColumnsAndNodesAreRenderedAndColumnsFoundByNameFieldOrCaption()
+    public void TaskListColumnsAndNodesAreRenderedSortedAndColumnsFoundByNameFieldOrCaption()
     {
+        TestEnvironment.Sql("INSERT INTO gantt_tasks VALUES (3, NULL, 'Kickoff', '2026-01-01', '2026-01-02', 0, NULL)");
         string page = Get();
         Assert.Contains("<th>Task</th><th>Starts</th><th>Ends</th>", page);
         Assert.Matches("data-key=\"2\" data-level=\"1\">\\s*<td>Build</td>", page);
+        Assert.Equal(new[] { "3", "1", "2" }, Regex.Matches(page, "data-key=\"(\\d+)\"").Cast<Match>().Select(m => m.Groups[1].Value));
+        Assert.Equal(new[] { "Kickoff", "Plan", "Build" }, ClientObject(page, "ASPxClientGantt")["clientModelInfo"]["tasks"].Select(t => (string)t["title"]));
 
         ASPxTreeList treeList = new ASPxTreeList();
         TreeListTextColumn title = new TreeListTextColumn { Name = "TitleColumn", FieldName = "Title", Caption = "Task" };
@@ -113,24 +116,28 @@ public class GanttPageTests : IClassFixture<GanttSiteFixture>
     }
 
     [Fact]
-    public void UpdateDataCallbackUpdatesInsertsAndDeletesAndReturnsTheNewKey()
+    public void UpdateDataCallbackUpdatesInsertsAndDeletesAndReturnsEachNewKey()
     {
         string changes = "{\"batchEditClientModifiedValues\":{\"itemType\":\"0\",\"changes\":{\"0\":{\"u\":{\"2\":{\"2\":\"Build v2\"}},"
-            + "\"i\":{\"tmp1\":{\"1\":1,\"2\":\"Test\",\"3\":\"2026-02-01T00:00:00\",\"4\":\"2026-02-03T00:00:00\",\"5\":10}}},\"1\":{\"d\":{\"7\":{}}}}}}";
+            + "\"i\":{\"tmp1\":{\"1\":1,\"2\":\"Test\",\"3\":\"2026-02-01T00:00:00\",\"4\":\"2026-02-03T00:00:00\",\"5\":10},"
+            + "\"tmp2\":{\"1\":1,\"2\":\"Ship\",\"3\":\"2026-02-04T00:00:00\",\"4\":\"2026-02-05T00:00:00\",\"5\":0}}},"
+            + "\"1\":{\"d\":{\"7\":{}},\"i\":{\"tmpd\":{\"1\":1,\"2\":2,\"3\":0}}}}}}";
         JObject result = CallbackResult(Post("UPDATEDATA", "Gantt", changes));
         Assert.Empty(result["updateResult"]["errors"]);
         long newKey = (long)result["updateResult"]["success"]["0"]["i"]["tmp1"];
         Assert.Equal("Test", TestEnvironment.Sql("SELECT Title FROM gantt_tasks WHERE ID=@p0", newKey));
+        Assert.Equal("Ship", TestEnvironment.Sql("SELECT Title FROM gantt_tasks WHERE ID=@p0", (long)result["updateResult"]["success"]["0"]["i"]["tmp2"]));
         Assert.Equal("Build v2", TestEnvironment.Sql("SELECT Title FROM gantt_tasks WHERE ID=2"));
-        Assert.Equal(0L, TestEnvironment.Sql("SELECT COUNT(*) FROM gantt_dependencies"));
+        Assert.Equal((long)result["updateResult"]["success"]["1"]["i"]["tmpd"], Convert.ToInt64(TestEnvironment.Sql("SELECT ID FROM gantt_dependencies")));
         Assert.Contains("<td>Test</td>", (string)result["treeListData"]["html"]);
     }
 
     [Fact]
-    public void DialogFormsAreRenderedByCallback()
+    public void DialogFormsAreRenderedByCallbackWithThePostedValues()
     {
-        string taskEdit = Post("DialogForm", "Gantt", "{\"currentDialog\":\"taskeditdialog\"}");
+        string taskEdit = Post("DialogForm", "Gantt", "{\"currentDialog\":\"taskeditdialog\"}", "taskeditdialog$TxbName", "Typed title");
         Assert.StartsWith("0|<div id=\"taskeditdialog_dxpMainPanel\">", taskEdit);
+        Assert.Contains("name=\"taskeditdialog$TxbName\" value=\"Typed title\"", taskEdit);
         Assert.Contains("<label>Progress</label>", taskEdit);
         Assert.Contains(">Resource Manager</a>", taskEdit);
         string alert = Post("DialogForm", "Gantt", "{\"currentDialog\":\"alertdialog\"}");
@@ -139,7 +146,7 @@ public class GanttPageTests : IClassFixture<GanttSiteFixture>
     }
 
     [Fact]
-    public void ToolbarContextMenuAndLocalizationScriptsAreRendered()
+    public void ToolbarContextMenuLocalizationScriptsAndLicenceNoticeAreRendered()
     {
         string page = Get();
         Assert.Equal(new[] { "6", "7", "11", "12", "0", "2", "8", "9", "10" }, Regex.Matches(Regex.Match(page, "<div id=\"GTM\">(.*?)</div>", RegexOptions.Singleline).Value, "data-name=\"(\\d+)\"").Cast<Match>().Select(m => m.Groups[1].Value));
@@ -148,10 +155,11 @@ public class GanttPageTests : IClassFixture<GanttSiteFixture>
         Assert.Equal(new[] { "0", "1" }, menu[0]["items"].Select(i => (string)i["name"]));
         Assert.Contains("ASPxClientGantt.ASPxGanttDialogList.Labels={", page);
         Assert.Contains("\"TaskInformation\":\"Task Details\"", page);
+        Assert.Contains("<div class=\"dx-license-notice\">ASPxGantt is not licensed.</div>", page);
     }
 
     [Fact]
-    public void SettingsReachTheClientAndTheViewIsReadBackFromClientState()
+    public void SettingsReachTheClientAreKeptAfterPostbacksAndTheViewIsReadBackFromClientState()
     {
         JObject client = ClientObject(Get(), "ASPxClientGantt");
         Assert.Equal(4, (int)client["ganttViewSettings"]["viewType"]);
@@ -160,6 +168,7 @@ public class GanttPageTests : IClassFixture<GanttSiteFixture>
         Assert.NotNull(client["workTimeRules"]);
         Assert.NotNull(client["mappings"]);
 
+        Assert.Equal(4, (int)ClientObject(Post(null), "ASPxClientGantt")["ganttViewSettings"]["viewType"]);
         JObject posted = ClientObject(Post(null, "Gantt", "{\"ganttViewSettings\":{\"viewType\":1}}"), "ASPxClientGantt");
         Assert.Equal(1, (int)posted["ganttViewSettings"]["viewType"]);
     }

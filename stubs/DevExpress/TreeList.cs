@@ -404,7 +404,23 @@ namespace DevExpress.Web.ASPxTreeList
 
         public TreeListNode FindNodeByKeyValue(string key) { return CreateNodeIterator(false).All.FirstOrDefault(n => n.Key == key); }
 
-        protected internal TreeListNodeIterator CreateNodeIterator(bool visibleOnly) { return new TreeListNodeIterator(m_rootNodes, visibleOnly); }
+        protected internal TreeListNodeIterator CreateNodeIterator(bool visibleOnly) { return new TreeListNodeIterator(m_rootNodes, visibleOnly, SortSiblings); }
+
+        /// <summary>Sibling nodes ordered by the sorted data columns (by SortIndex), else in the order they were added.</summary>
+        private IEnumerable<TreeListNode> SortSiblings(IEnumerable<TreeListNode> nodes)
+        {
+            IOrderedEnumerable<TreeListNode> sorted = null;
+            foreach (TreeListDataColumn column in RenderHelper.AllDataColumns.Where(c => c.IsSorted()).OrderBy(c => c.SortIndex).ToList())
+            {
+                Func<TreeListNode, object> value = n => n[column.FieldName] is DBNull ? null : n[column.FieldName];
+                bool descending = column.SortOrder == ColumnSortOrder.Descending;
+                if (sorted == null)
+                    sorted = descending ? nodes.OrderByDescending(value, Comparer<object>.Default) : nodes.OrderBy(value, Comparer<object>.Default);
+                else
+                    sorted = descending ? sorted.ThenByDescending(value, Comparer<object>.Default) : sorted.ThenBy(value, Comparer<object>.Default);
+            }
+            return sorted ?? nodes;
+        }
 
         protected internal IWebGridDataColumnBase FindVisibleDataColumn(string fieldName)
         {
@@ -471,19 +487,21 @@ namespace DevExpress.Web.ASPxTreeList.Internal
     {
         private readonly IEnumerable<TreeListNode> m_roots;
         private readonly bool m_visibleOnly;
+        private readonly Func<IEnumerable<TreeListNode>, IEnumerable<TreeListNode>> m_order;
 
-        public TreeListNodeIterator(IEnumerable<TreeListNode> roots, bool visibleOnly)
+        public TreeListNodeIterator(IEnumerable<TreeListNode> roots, bool visibleOnly, Func<IEnumerable<TreeListNode>, IEnumerable<TreeListNode>> order)
         {
             m_roots = roots;
             m_visibleOnly = visibleOnly;
+            m_order = order;
         }
 
-        /// <summary>Every node depth first; with visibleOnly, the children of collapsed nodes are left out.</summary>
+        /// <summary>Every node depth first, each set of siblings in the given order; with visibleOnly, the children of collapsed nodes are left out.</summary>
         public IEnumerable<TreeListNode> All { get { return Walk(m_roots); } }
 
         private IEnumerable<TreeListNode> Walk(IEnumerable<TreeListNode> nodes)
         {
-            foreach (TreeListNode node in nodes)
+            foreach (TreeListNode node in m_order(nodes))
             {
                 yield return node;
                 if (!m_visibleOnly || node.Expanded)

@@ -534,7 +534,18 @@ namespace DevExpress.Web
         private bool m_stateLoaded;
         private object m_callbackResult;
 
-        protected ASPxWebControl() { EnableClientSideAPI = true; EncodeHtml = true; }
+        private readonly bool m_licensed;
+
+        /// <summary>Asks the licence provider that the control's type declares (LicenseManager) for its licence.</summary>
+        protected ASPxWebControl()
+        {
+            EnableClientSideAPI = true;
+            EncodeHtml = true;
+            License license;
+            m_licensed = LicenseManager.IsValid(GetType(), this, out license);
+            if (license != null)
+                license.Dispose();
+        }
 
         public static string GlobalTheme { get; set; }
         public string Theme { get; set; }
@@ -629,7 +640,8 @@ namespace DevExpress.Web
 
         /// <summary>
         /// Adds a control made by the framework to the parent and initialises and loads it at once,
-        /// unless the page's own life cycle does that as the control joins it.
+        /// unless the page's own life cycle does that as the control joins it; then its child controls
+        /// are built at once, so that post data loaded before the page's Load reaches them.
         /// </summary>
         protected void PrepareUserControl(Control userControl, WebControl parent, string id, bool builtInUserControl)
         {
@@ -641,6 +653,8 @@ namespace DevExpress.Web
                 requiresLoad.ForceInit();
                 requiresLoad.ForceLoad();
             }
+            else if (requiresLoad != null)
+                userControl.FindControl(id); // FindControl runs the control's EnsureChildControls
         }
 
         protected virtual void GetCreateClientObjectProperties(IDictionary properties)
@@ -685,12 +699,28 @@ namespace DevExpress.Web
             RegisterScriptBlocks();
         }
 
+        /// <summary>An unlicensed control says so before its content each time it renders.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            if (!m_licensed)
+                writer.Write("<div class=\"dx-license-notice\">" + GetType().Name + " is not licensed.</div>");
+            base.Render(writer);
+        }
+
         protected override void RenderClientObjectScript(HtmlTextWriter writer)
         {
             if (!EnableClientSideAPI || !HasFunctionalityScripts() || string.IsNullOrEmpty(GetClientObjectClassName()))
                 return;
             writer.Write("<script type=\"text/javascript\">window['" + ClientID + "'] = new " + GetClientObjectClassName() + "('" + ClientID + "', "
                 + HtmlConvertor.ToJSON(GetClientObjectProperties()).Replace("</", "<\\/") + ");</script>");
+        }
+
+        protected override void TrackViewState()
+        {
+            base.TrackViewState();
+            foreach (IStateManager nested in GetStateManagedObjects())
+                if (nested != null)
+                    nested.TrackViewState();
         }
 
         protected override object SaveViewState()

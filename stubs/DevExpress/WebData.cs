@@ -155,11 +155,19 @@ namespace DevExpress.Web.FormLayout.Internal.RuntimeHelpers
 
         public LayoutItemBase FindItemOrGroupByName(string name) { return m_items.FindByName(name); }
 
+        /// <summary>The items' controls, built on first use so that posted values reach their editors.</summary>
+        public override ControlCollection Controls { get { EnsureChildControls(); return base.Controls; } }
+
+        protected override void CreateChildControls()
+        {
+            base.Controls.Clear();
+            foreach (LayoutItemBase item in m_items)
+                base.Controls.Add(item.CreateControl());
+        }
+
         protected override void RenderContents(HtmlTextWriter writer)
         {
-            Controls.Clear();
-            foreach (LayoutItemBase item in m_items)
-                Controls.Add(item.CreateControl());
+            CreateChildControls();
             base.RenderContents(writer);
         }
     }
