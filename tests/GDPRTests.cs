@@ -39,8 +39,10 @@ public class GDPRTests
         Assert.True(GDPRFunctions.AddCustomField("Colour", "list", "red", false, new List<string> { "red", "blue" }, folder, false, out error));
         Assert.Equal(2, Xml(GDPRFunctions.GetAllCustomFields(folder, out error)).SelectNodes("/fieldlist/customfield/items/item").Count);
 
-        Assert.True(GDPRFunctions.UpdateCustomField(folder, "<customfield><label>Colour</label><type>list</type><defaultvalue>blue</defaultvalue></customfield>", "colour", out error));
-        Assert.Equal("blue", Xml(GDPRFunctions.GetAllCustomFields(folder, out error)).SelectSingleNode("//customfield[label='Colour']/defaultvalue").InnerText);
+        Assert.True(GDPRFunctions.UpdateCustomField(folder, "<label>Colour</label><type>list</type><defaultvalue>blue</defaultvalue>", "colour", out error));
+        XmlDocument fields = Xml(GDPRFunctions.GetAllCustomFields(folder, out error));
+        Assert.Equal("blue", fields.SelectSingleNode("/fieldlist/customfield[label='Colour']/defaultvalue").InnerText);
+        Assert.Equal(0, fields.SelectNodes("//customfield/customfield").Count);
         Assert.True(GDPRFunctions.DeleteCustomField(folder, "Consent", out error));
         Assert.Equal(1, Xml(GDPRFunctions.GetAllCustomFields(folder, out error)).SelectNodes("/fieldlist/customfield").Count);
     }
@@ -80,6 +82,8 @@ public class GDPRTests
         string error;
         Assert.True(GDPRFunctions.SaveCompanyinfotoXml("dpo@gdpr.example", "Acme", "https://acme.example", "logo.png", out error, TestEnvironment.Open()));
         Assert.True(GDPRFunctions.SaveCompanyinfotoXml("dpo@gdpr.example", "Globex", "https://globex.example", "", out error, TestEnvironment.Open()));
+        Assert.False(GDPRFunctions.SaveCompanyinfotoXml("dpo@gdpr.example", "acme", "https://acme.example", "", out error, TestEnvironment.Open()));
+        Assert.Equal("company already Exists", error);
         Assert.True(GDPRFunctions.fnIsAnyCompanyPresentForGDPR("dpo@gdpr.example"));
         using (MySqlConnection connection = TestEnvironment.Open())
             Assert.Equal(2, Xml(GDPRFunctions.GetGDPRCompanies(connection, "DPO@gdpr.example", out error)).SelectNodes("/companylist/company").Count);

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using GXKHandler;
 using KeyManager;
 using KSecure;
@@ -49,5 +53,36 @@ public class KeyManagerTests
         string log = File.ReadAllText("/tmp/backend-tests/backend.log");
         Assert.Contains("Warning", log);
         Assert.Contains("key manager log line", log);
+    }
+
+    /// <summary>In an application domain of its own (so no other part has configured log4net) with syslogenabled true.</summary>
+    [Fact]
+    public void WithSyslogEnabledLogLinesAlsoReachTheSyslogServer()
+    {
+        using (UdpClient listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+        {
+            string folder = TestEnvironment.NewFolder("keymanager-syslog"), config = Path.Combine(folder, "app.config");
+            File.WriteAllText(Path.Combine(folder, "Log4Net.config.xml"), "<log4net><appender name=\"syslog\" type=\"log4net.Appender.RemoteSyslogAppender\">"
+                + "<layout type=\"log4net.Layout.PatternLayout\" value=\"%level %message\" /><remoteAddress value=\"127.0.0.1\" /><remotePort value=\""
+                + ((IPEndPoint)listener.Client.LocalEndPoint).Port + "\" /></appender><root><appender-ref ref=\"syslog\" /></root></log4net>");
+            File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+                .Replace("/tmp/backend-tests/appliance", folder).Replace("\"syslogenabled\" value=\"false\"", "\"syslogenabled\" value=\"true\""));
+            AppDomain domain = AppDomain.CreateDomain("syslog", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                domain.DoCallBack(() => CodeBehind.fnLogToFile("key manager syslog line", CodeBehind.WARNING));
+                listener.Client.ReceiveTimeout = 5000;
+                IPEndPoint from = null;
+                string received;
+                do
+                    received = Encoding.UTF8.GetString(listener.Receive(ref from));
+                while (!received.Contains("key manager syslog line"));
+                Assert.Contains("WARN SESSION ID:NO SESSION key manager syslog line", received);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
     }
 }

@@ -105,9 +105,12 @@ public class MailboxTests
         mailbox.fnUpdateContactsCache("ann@corp.com", data, "bob@corp.com");
         Assert.Equal("'bob@corp.com','cat@corp.com'", mailbox.fnGetContactsList("ann@corp.com", data));
 
+        Assert.True(mailbox.writeGWAEntry(Entry("s1", "dpo@corp.com", "ann@corp.com", 3), data));
+        Assert.True(mailbox.writeGWAEntry(Entry("s2", "dpo@corp.com", "ann@corp.com", 4), data));
         Assert.True(mailbox.writeGWAEntryOnGDPR("ann@corp.com", "dpo@corp.com", Entry("d1", "ann@corp.com", "dpo@corp.com", 5), data));
         Assert.Equal("d1", mailbox.readGDPRItems("dpo@corp.com", data).Single().gxkid);
         Assert.Equal("d1", mailbox.readGDPREmail("dpo@corp.com", data).Single().gxkid);
+        Assert.Equal(2, mailbox.fnGetStatistics("dpo@corp.com", data).nTotalSentItemsEmails);
 
         Directory.CreateDirectory(Path.Combine(data, "ann@corp.com"));
         ADDEntry add = new ADDEntry { gxkid = "g9", isForwardBlocked = 1, originalOwner = "ann@corp.com", DateCreated = new DateTime(2026, 6, 1), validfrom = new DateTime(2026, 6, 1), validtill = new DateTime(2026, 7, 1) };

@@ -44,6 +44,15 @@ public class SOTTests
     }
 
     [Fact]
+    public void StatisticsAddTheIncrementsPassedToTheDaysTotals()
+    {
+        KStatisticsUpdater statistics = new KStatisticsUpdater(TestEnvironment.NewFolder("statistics"));
+        statistics.fnUpdateStatistics(100, 1);
+        statistics.fnUpdateStatistics(50, 3);
+        Assert.Contains("<total_files_uploaded>4</total_files_uploaded><total_bytes_uploaded>150</total_bytes_uploaded>", statistics.fnReadStatistics(0));
+    }
+
+    [Fact]
     public void DatabaseModeTakesTheActiveKeysVersion()
     {
         string sot = TestEnvironment.NewFolder("sot-db"), work = TestEnvironment.NewFolder("sot-db-work");

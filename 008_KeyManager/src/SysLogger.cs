@@ -7,6 +7,11 @@ namespace KeyManager
 {
     public class SysLogger
     {
+        static SysLogger()
+        {
+            fnInitialize();
+        }
+
         /// <summary>
         /// Uses Log4Net.config.xml from the appliance folder when present and watches it for edits.
         /// Otherwise log4net reads the application config.

@@ -382,7 +382,7 @@ namespace MailboxManager
                 {
                     fnUpdateInboxStatistics(strPath, lstEntries);
                 }
-                else
+                else if (strPath.Contains("sent.dat"))
                 {
                     fnUpdateSentItemStatistics(strPath, lstEntries);
                 }

@@ -1942,10 +1942,10 @@ namespace KHelperFunctions
                                 if (xmlcompanyname != null)
                                 {
                                     string strcompanyname = xmlcompanyname.InnerText;
-                                    // Each stored company name is compared with emailid, not with
-                                    // name. A match returns false with "company already Exists"
-                                    // and writes nothing.
-                                    if (strcompanyname.Equals(emailid, StringComparison.OrdinalIgnoreCase))
+                                    // Each stored company name is compared with the new name,
+                                    // ignoring case. A match returns false with "company already
+                                    // Exists" and writes nothing.
+                                    if (strcompanyname.Equals(name, StringComparison.OrdinalIgnoreCase))
                                     {
                                         strerror = "company already Exists";
                                         return bReturnValue;

@@ -507,7 +507,7 @@ namespace KHelperFunctions
                     nTotalBytesUploaded = System.Convert.ToInt64(strBytesUploaded);
 
                     // Add new increments..
-                    nTotalFilesUploaded = nTotalFilesUploaded + 1;
+                    nTotalFilesUploaded = nTotalFilesUploaded + nNewFileIncrement;
                     long nNewBytes = nNewBytesUploaded;
                     nTotalBytesUploaded = nTotalBytesUploaded + nNewBytes;
                 }
