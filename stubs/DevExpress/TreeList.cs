@@ -404,13 +404,17 @@ namespace DevExpress.Web.ASPxTreeList
 
         public TreeListNode FindNodeByKeyValue(string key) { return CreateNodeIterator(false).All.FirstOrDefault(n => n.Key == key); }
 
-        protected internal TreeListNodeIterator CreateNodeIterator(bool visibleOnly) { return new TreeListNodeIterator(m_rootNodes, visibleOnly, SortSiblings); }
+        protected internal TreeListNodeIterator CreateNodeIterator(bool visibleOnly)
+        {
+            List<TreeListDataColumn> sortedColumns = RenderHelper.AllDataColumns.Where(c => c.IsSorted()).OrderBy(c => c.SortIndex).ToList();
+            return new TreeListNodeIterator(m_rootNodes, visibleOnly, nodes => SortSiblings(nodes, sortedColumns));
+        }
 
-        /// <summary>Sibling nodes ordered by the sorted data columns (by SortIndex), else in the order they were added.</summary>
-        private IEnumerable<TreeListNode> SortSiblings(IEnumerable<TreeListNode> nodes)
+        /// <summary>Sibling nodes ordered by the sorted data columns (in SortIndex order), else in the order they were added.</summary>
+        private static IEnumerable<TreeListNode> SortSiblings(IEnumerable<TreeListNode> nodes, List<TreeListDataColumn> sortedColumns)
         {
             IOrderedEnumerable<TreeListNode> sorted = null;
-            foreach (TreeListDataColumn column in RenderHelper.AllDataColumns.Where(c => c.IsSorted()).OrderBy(c => c.SortIndex).ToList())
+            foreach (TreeListDataColumn column in sortedColumns)
             {
                 Func<TreeListNode, object> value = n => n[column.FieldName] is DBNull ? null : n[column.FieldName];
                 bool descending = column.SortOrder == ColumnSortOrder.Descending;
