@@ -49,6 +49,7 @@ public class KeyManagerTests
     [Fact]
     public void LogLinesGoToTheConfiguredFile()
     {
+        Directory.CreateDirectory(TestEnvironment.Root);
         CodeBehind.fnLogToFile("key manager log line", CodeBehind.WARNING, "session-7");
         string log = File.ReadAllText("/tmp/backend-tests/backend.log");
         Assert.Contains("Warning", log);

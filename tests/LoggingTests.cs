@@ -10,6 +10,7 @@ public class LoggingTests
     [Fact]
     public void HelperLogsGoToTheLogFileAndSyslogEntriesToTheSyslogServer()
     {
+        Directory.CreateDirectory(TestEnvironment.Root);
         KHelper.fnCaptureExceptionToLogs("Module", "Application", "fnMethod", new IOException("disk full"));
         Assert.Contains("Error  Module [Application] fnMethod: System.IO.IOException: disk full", File.ReadAllText("/tmp/backend-tests/backend.log"));
 

@@ -100,6 +100,17 @@ public class SecureSignTests
     }
 
     [Fact]
+    public void SequentialSignersSignOneAfterTheOtherWhileTheFirstSignersMailHeldTheFile()
+    {
+        MailTests.MailConfig(1);
+        Create("Sequential");
+        Assert.Contains("<result>true</result>", Put("sequential.pdf", First, "first signature", true));
+        Assert.Contains("<result>true</result>", Put("sequential.pdf", Second, "second signature", true));
+        Assert.Equal("Completed", Assert.Single(Created()).document_status);
+        Assert.Equal("second signature", File.ReadAllText(Path.Combine(folder, Owner, "Created", "sequential.pdf")));
+    }
+
+    [Fact]
     public void DeclineIsRecordedAndHybridSigningAdvancesTheNextSequentialSigner()
     {
         MailTests.MailConfig(1);

@@ -351,6 +351,7 @@ namespace KHelperFunctions
                                     }
                                     //SEND THE MAIL TO THE SPECIFIED USER
                                     smtp.Send(m_mailMessage);
+                                    m_mailMessage.Attachments.Dispose();
                                     bSentOK = true;
                                     KHelper.fnCaptureInfoToLogs("Email sent successfully.", false);
                                 }
