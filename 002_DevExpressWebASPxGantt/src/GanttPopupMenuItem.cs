@@ -56,7 +56,13 @@ namespace DevExpress.Web.ASPxGantt {
 				this.ImageName = item.ImageName;
 				this.BeginGroup = item.BeginGroup;
 				this.CheckedGroupName = item.CheckedGroupName;
+				Items.Clear();
 				Items.Capacity = item.Items.Capacity;
+				foreach(GanttPopupMenuItem child in item.Items) {
+					GanttPopupMenuItem copy = new GanttPopupMenuItem();
+					copy.Assign(child);
+					Items.Add(copy);
+				}
 			}
 		}
 		public override string ToString() {
