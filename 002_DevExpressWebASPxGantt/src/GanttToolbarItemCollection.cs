@@ -125,9 +125,6 @@ namespace DevExpress.Web.ASPxGantt {
 			ToolTip = string.IsNullOrEmpty(ToolTip) ? DefaultToolTip : ToolTip;
 			GroupName = string.IsNullOrEmpty(GroupName) ? DefaultGroupName : GroupName;
 			BeginGroup = DefaultBeginGroup;
-			// This overwrites the group name chosen two lines above, so each default item ends up
-			// in its own group named after its command number.
-			GroupName = Name;
 		}
 		/// <summary>
 		/// Lets a caller override the subclass's DefaultBeginGroup; it runs after the parameterless
