@@ -233,7 +233,7 @@ namespace DevExpress.Web.ASPxGantt.Internal {
 			// Field names and the source row are chosen from the mode passed here, so the
 			// request's own mode decides which view parameters are read and whether an existing
 			// row is looked up.
-			PopulateDataDictionaries(ret, key, changedValues, type, DataSourceEditingMode.Update);
+			PopulateDataDictionaries(ret, key, changedValues, type, updateMode);
 			return ret;
 		}
 		private void PopulateDataDictionaries(DataOperationDictionaries dictionaries, object key, Dictionary<string, object> changedValues, GanttDataObjectType type, DataSourceEditingMode updateMode) {
