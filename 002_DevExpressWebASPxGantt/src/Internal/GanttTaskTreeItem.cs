@@ -24,7 +24,7 @@ namespace DevExpress.Web.ASPxGantt.Internal {
 			double durationsSum = Children.Sum(s => s.Task.Duration);
 			// Example: children with durations 2 and 6 at progress 50 and 100 give (100 + 600) / 8
 			// = 87.5, which Convert.ToInt32 rounds to 88.
-			Task.Progress = Task.Duration > 0
+			Task.Progress = durationsSum > 0
 				? Convert.ToInt32(Children.Sum(s => s.Task.Duration * s.Task.Progress) / durationsSum)
 				: 0;
 			GanttTaskTreeItem parent = Parent;
