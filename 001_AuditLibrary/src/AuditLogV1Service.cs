@@ -385,6 +385,11 @@ namespace AuditLibrary
         }
         public void fnReload()
         {
+            // A manager built from XML text has no file behind it; the loaded document stays.
+            if (string.IsNullOrEmpty(m_strPath))
+            {
+                return;
+            }
             string strContent = "";
             if (File.Exists(m_strPath))
             {

@@ -61,6 +61,11 @@ namespace PMManager
 
             public void fnReload()
             {
+                // A manager built from XML text has no file behind it; the loaded document stays.
+                if (string.IsNullOrEmpty(m_strPath))
+                {
+                    return;
+                }
                 string temp = "";
                 if (File.Exists(m_strPath))
                 {
@@ -749,6 +754,12 @@ namespace PMManager
                             string strPrimaryFolder = Path.Combine(strGSSFolderPath, "pm");
                             string strSecondaryFolder = Path.Combine(strPrimaryFolder, strUserName);
                             string strFile = Path.Combine(strSecondaryFolder, "sp.txt");
+
+                            if (!fnIsInsideFolder(strPrimaryFolder, strSecondaryFolder) || !fnIsInsideFolder(strSecondaryFolder, strFile))
+                            {
+                                strError = "Invalid file name";
+                                return false;
+                            }
 
                             if (!Directory.Exists(strPrimaryFolder))
                             {
