@@ -401,7 +401,7 @@ namespace DevExpress.Web.ASPxTreeList {
     /// </summary>
     public class TreeListCommandColumnApplyFilterButton : TreeListCommandColumnButton {
         public TreeListCommandColumnApplyFilterButton(TreeListCommandColumn column)
-            : base(column, TreeListCommandColumnButtonType.Cancel) {
+            : base(column, TreeListCommandColumnButtonType.ApplyFilter) {
         }
         [
         Description("Gets or sets whether the Apply button is displayed within command column cells."),
@@ -423,7 +423,7 @@ namespace DevExpress.Web.ASPxTreeList {
     /// </summary>
     public class TreeListCommandColumnClearFilterButton : TreeListCommandColumnButton {
         public TreeListCommandColumnClearFilterButton(TreeListCommandColumn column)
-            : base(column, TreeListCommandColumnButtonType.Cancel) {
+            : base(column, TreeListCommandColumnButtonType.ClearFilter) {
         }
         [
         Description("Gets or sets whether the Clear button is displayed within command column cells."),

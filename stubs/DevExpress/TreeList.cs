@@ -178,7 +178,7 @@ namespace DevExpress.Web
 namespace DevExpress.Web.ASPxTreeList
 {
     public enum TreeListColumnEditCaptionLocation { None, Near, Top }
-    public enum TreeListCommandColumnButtonType { Edit, New, Delete, Update, Cancel, Recover }
+    public enum TreeListCommandColumnButtonType { Edit, New, Delete, Update, Cancel, Recover, ApplyFilter, ClearFilter }
     public enum TreeListCustomButtonVisibility { Hidden, EditableNode, BrowsableNode }
     public enum TreeListEditMode { Inline, EditForm, EditFormAndDisplayNode }
 
