@@ -102,11 +102,10 @@ namespace DevExpress.Web.ASPxTreeList {
         protected internal override object ConvertValue(string fieldName, object value) {
             if(value == null)
                 return value;
-            // Float-typed fields get their string normalized with the invariant culture before
-            // conversion, so the column converter sees one consistent number format whatever the
-            // page culture.
+            // Float-typed fields get their string normalized with the current culture before
+            // conversion, so the column converter sees the number format of the page culture.
             if(value is string && DataUtils.IsFloatType(TreeList.TreeDataHelper.GetFieldType(fieldName))) {
-                value = DataUtils.FixFloatingPoint((string)value, CultureInfo.InvariantCulture);
+                value = DataUtils.FixFloatingPoint((string)value, CultureInfo.CurrentCulture);
             }
             var column = CreateDataColumnInfo(fieldName);
             if(column == null)
