@@ -197,7 +197,7 @@ namespace DaldeRen.AmazonS3
                 // XML.
                 strXML = strXML + "<quatefenentry>" +
                         "<entrykey><![CDATA[" + this.entryKey + "]]></entrykey>" +
-                        "<lastmodified>" + this.lastModified.ToFileTimeUtc().ToString() + "</lastmodified>" +
+                        (this.lastModified != DateTime.MinValue ? "<lastmodified>" + this.lastModified.ToFileTimeUtc().ToString() + "</lastmodified>" : "") +
                         "<size>" + this.size.ToString() + "</size>" +
                         "<md5><![CDATA[" + this.md5 + "]]></md5>";
 
