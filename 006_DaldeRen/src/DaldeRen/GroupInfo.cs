@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Security;
 
 using CommunicationLayer_GWPAuth;
 
@@ -56,7 +57,7 @@ namespace DaldeRen
         }
 
         /// <summary>
-        /// Values go in as they stand; a null member list gives an empty members element. Errors
+        /// Values are escaped as XML text; a null member list gives an empty members element. Errors
         /// are logged, and whatever was built so far is returned.
         /// </summary>
         public string getXML()
@@ -65,11 +66,11 @@ namespace DaldeRen
 
             try
             {
-                strData = strData + "<group><name>" + this.GroupName + "</name><foldername>" + strFolderName + "</foldername><members>";
+                strData = strData + "<group><name>" + SecurityElement.Escape(this.GroupName) + "</name><foldername>" + SecurityElement.Escape(strFolderName) + "</foldername><members>";
 
                 for (int iIndex = 0; lstGroupMembers != null && iIndex < lstGroupMembers.Count; iIndex++)
                 {
-                    strData = strData + "<member><id>" + lstGroupMembers[iIndex] + "</id></member>";
+                    strData = strData + "<member><id>" + SecurityElement.Escape(lstGroupMembers[iIndex]) + "</id></member>";
                 }
 
                 strData = strData + "</members></group>";
