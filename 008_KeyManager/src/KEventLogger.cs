@@ -205,7 +205,7 @@ namespace KeyManager
             String strBackupFile;
             try
             {
-                if (m_tnBackUpCounter == m_nNoOfBackups)
+                if (m_tnBackUpCounter >= m_nNoOfBackups)
                 {
                     fnReArrangeBackUpfiles(oFileInfo);
                 }

@@ -175,7 +175,7 @@ namespace DaldeRen
         {
             try
             {
-                if (m_tnBackUpCounter == m_nNoOfBackups)
+                if (m_tnBackUpCounter >= m_nNoOfBackups)
                 {
                     fnReArrangeBackUpfiles(oFileInfo);
                 }
