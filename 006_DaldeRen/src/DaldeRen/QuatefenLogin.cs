@@ -1381,7 +1381,7 @@ namespace DaldeRen
                 for (int i = 0; i < lstSettings.Count; i++)
                 {
                     awsSettings individualAWSSettings = lstSettings[i];
-                    if (individualAWSSettings.emailId.ToLower().Contains(email.ToLower()))
+                    if (individualAWSSettings.emailId.Split(';').Contains(email, StringComparer.OrdinalIgnoreCase))
                     {
                         retVal = individualAWSSettings;
                         break;
@@ -1570,7 +1570,7 @@ namespace DaldeRen
                 ServiceEndPoint = serviceEndPoint;
                 // If the lookup fails, serviceEndPoint keeps its previous value. An empty value
                 // leaves the communication layer's own URL in place.
-                if (ServiceEndPoint.Length > 0)
+                if (!string.IsNullOrEmpty(ServiceEndPoint))
                     communicationLayer.GWPWebServiceURL = ServiceEndPoint;
    
                 KCommEventArgs e = communicationLayer.fnExecuteCommand_Sync_GWP(destination, command, commandParams, false, 0);
