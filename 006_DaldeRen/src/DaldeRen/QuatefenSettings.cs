@@ -400,14 +400,14 @@ namespace DaldeRen
             // Encrypted with fixed constants rather than the user pass. fnSetData decrypts with
             // the same arguments, so both calls must change together.
             string strPass = Symm.Encrypt(this.m_strPassword, KSecure.Constants.PASS, KSecure.Constants.SALT, KSecure.Constants.ALGO, 2, KSecure.Constants.OTHER, 256);
-            strData = strData + "<email><id>" + this.m_strEmailID + "</id><username>" + this.m_strUsername + "</username><password>" + strPass + "</password>";
+            strData = strData + "<email><id>" + System.Security.SecurityElement.Escape(this.m_strEmailID) + "</id><username>" + System.Security.SecurityElement.Escape(this.m_strUsername) + "</username><password>" + strPass + "</password>";
             strData = strData + "<key>" + this.m_strPrivatePublicKey + "</key><publickey>" + m_strPublicKey + "</publickey><validfrom>" + this.m_strValidFrom + "</validfrom><validto>" + m_strValidTo + "</validto>";
             strData = strData + "<mode>" + this.m_strMode + "</mode><status>" + this.m_strStatus + "</status><keydate>" + this.m_strCreatedOn + "</keydate><config>" + m_strConfigXML + "</config><reseller_id>" + m_iResellerId.ToString() + "</reseller_id>";
             strData = strData + "<reseller_image_name>" + m_strResellerImage + "</reseller_image_name>";
             // Booleans are written lower-case; fnSetData compares them ignoring case.
             string strAllowNotifications = this.m_bAllowNotifications ? "true" : "false";
             strData = strData + "<addons_allow_notifications>" + strAllowNotifications + "</addons_allow_notifications>";
-            strData = strData + "<account_name>" + m_strAccountName + "</account_name>";
+            strData = strData + "<account_name>" + System.Security.SecurityElement.Escape(m_strAccountName) + "</account_name>";
             strData = strData + "<timeout>" + m_nTimeoutInMins.ToString() + "</timeout>";
             string strKeyType = m_nKeyType.ToString();
             strData = strData + "<key_type>" + strKeyType + "</key_type>";
