@@ -5,6 +5,7 @@ using AuditLibrary;
 using DaldeRen;
 using DaldeRen.AmazonS3;
 using KSecure;
+using SelsaLin.AmazonS3;
 using Xunit;
 
 public class DaldeRenLocalTests
@@ -74,6 +75,11 @@ public class DaldeRenLocalTests
         GroupInfo groupCopy = new GroupInfo();
         groupCopy.setXML(group.getXML());
         Assert.Equal(group.GroupMembers, groupCopy.GroupMembers);
+
+        SharedInfo share = new SharedInfo { Owner = "ann@corp.com", FilePathOnServer = "ann/a.txt", LastModified = "1", SharedFor = "", FileName = "a.txt", OriginalFileName = "a.txt", Size = 3, DownloadStatus = "", IsSharedGroupKey = true };
+        SharedInfo shareCopy = new SharedInfo();
+        Assert.True(shareCopy.setString(share.getString()));
+        Assert.Equal(new object[] { "a.txt", "", true }, new object[] { shareCopy.FileName, shareCopy.DownloadStatus, shareCopy.IsSharedGroupKey });
 
         QuatefenEntry entry = new QuatefenEntry { EntryKey = "ann/MyFolder/a.txt", LastModified = new DateTime(2026, 4, 1, 0, 0, 0, DateTimeKind.Utc), Size = 12, MD5 = "abc", ServerTimeStamp = new DateTime(2026, 4, 2) };
         QuatefenEntry entryCopy = new QuatefenEntry();

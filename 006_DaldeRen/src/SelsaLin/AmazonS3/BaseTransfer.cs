@@ -142,7 +142,7 @@ namespace SelsaLin.AmazonS3
             objectDetails = objectDetails + this.originalFileName + "\r\n";
             objectDetails = objectDetails + this.lSize.ToString() + "\r\n";
             objectDetails = objectDetails + this.downloadStatus + "\r\n";
-            // No trailing CRLF after the last field; setString drops empty entries either way.
+            // No trailing CRLF after the last field; setString keeps empty fields in place.
             objectDetails = objectDetails + this.isSharedGroupKey.ToString();
 
             return objectDetails;
@@ -159,9 +159,9 @@ namespace SelsaLin.AmazonS3
             try
             {
                 string[] saData = { "\r\n" };
-                // RemoveEmptyEntries drops empty fields, so a blank field in the middle moves
-                // every later value up one place.
-                string[] listSharedInfo = strSharedInfo.Split(saData, StringSplitOptions.RemoveEmptyEntries);
+                // Empty fields are kept, so a blank field in the middle keeps every later value
+                // in its place.
+                string[] listSharedInfo = strSharedInfo.Split(saData, StringSplitOptions.None);
 
                 // The first seven fields are required; size, download status and the group-key
                 // flag are optional trailing fields.
