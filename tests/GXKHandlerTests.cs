@@ -17,10 +17,11 @@ public class GXKHandlerTests
     [Fact]
     public void DistributionKeyIsSharedWithTheListedIdentitiesOnly()
     {
-        string path = Path.Combine(TestEnvironment.NewFolder("gxk-distribution"), "corp.gxk");
+        string folder = TestEnvironment.NewFolder("gxk-distribution");
+        string path = Path.Combine(folder, "Admin@corp.com.gxk");
         var identities = new List<ServiceAccountDetails> { Identity("admin@corp.com", Admin), Identity("bob@corp.com", Bob), Identity("BOB@corp.com", Stranger) };
         string error;
-        Assert.True(KAdminGXKManager.fnCreateGXKForKeyWithIdentitiesInStringList("the-key-text", "Admin@corp.com", identities, path, out error));
+        Assert.True(KAdminGXKManager.fnCreateGXKForKeyWithIdentitiesInStringList("the-key-text", "Admin@corp.com", identities, folder, out error));
 
         GXKFile gxk = new GXKFile();
         Assert.Equal(0, gxk.fnLoadGXK(path));
@@ -45,6 +46,11 @@ public class GXKHandlerTests
 
         List<string> regenerate;
         string error;
+        Assert.False(KAdminGXKManager.fnGenerateGXKForAdminKey(new List<string> { "sales.txt", "hr.txt" },
+            "not-an-encrypted-password", SymmIOS.Encrypt("admin@corp.com", Constants.IOSEXCHANGE),
+            SymmIOS.Encrypt(Admin[1], Constants.IOSEXCHANGE), folder, out regenerate, out error));
+        Assert.True(File.Exists(Path.Combine(folder, "sales.txt")));
+
         Assert.True(KAdminGXKManager.fnGenerateGXKForAdminKey(new List<string> { "sales.txt", "hr.txt" },
             SymmIOS.Encrypt("admin-pass", Constants.IOSEXCHANGE), SymmIOS.Encrypt("admin@corp.com", Constants.IOSEXCHANGE),
             SymmIOS.Encrypt(Admin[1], Constants.IOSEXCHANGE), folder, out regenerate, out error));

@@ -67,7 +67,7 @@ namespace GXKHandler
 
                 // The admin email is passed as the identity name, so the secured document inside
                 // the GXK is named after that address.
-                bRet = fnCreateGXKForKey(strDecryptionKey, strAdminEmailAddress, lstUniqueIdenties, strKeysCorporateAdminFolder, out strError);
+                bRet = fnCreateGXKForKey(strDecryptionKey, strAdminEmailAddress, lstUniqueIdenties, Path.Combine(strKeysCorporateAdminFolder, strAdminEmailAddress + ".gxk"), out strError);
             }
             catch (Exception ex)
             {
@@ -98,9 +98,13 @@ namespace GXKHandler
             {
                 string strAdminPassword = "";
                 // The admin password, email and public key all arrive encrypted with the
-                // IOSEXCHANGE constant; the Decrypt return values are not checked, so a failed
-                // decrypt leaves the empty string in place.
-                SymmIOS.Decrypt(strAdminPasswordE, Constants.IOSEXCHANGE, ref strAdminPassword);
+                // IOSEXCHANGE constant; the email and public key Decrypt return values are not
+                // checked, so a failed decrypt leaves the empty string in place.
+                if (!SymmIOS.Decrypt(strAdminPasswordE, Constants.IOSEXCHANGE, ref strAdminPassword) || string.IsNullOrEmpty(strAdminPassword))
+                {
+                    strError = "Cannot decrypt the admin password";
+                    return false;
+                }
                 string strAdminEmailAddress = "";
                 SymmIOS.Decrypt(strAdminEmailAddressE, Constants.IOSEXCHANGE, ref strAdminEmailAddress);
                 string strAdminPublicKey = "";
