@@ -314,11 +314,12 @@ namespace KHelperFunctions
                                     {
                                         strTemporaryWorkFolder = ConfigReader.ConfigReader.fnReadWebConfigData("temporaryworkfolder");
                                     }
-                                    string strTemporaryWorkFilePath = Path.Combine(strTemporaryWorkFolder, captured_filename.ToLower());
+                                    string strTemporaryWorkFilePath = Path.Combine(strTemporaryWorkFolder, strIdentityEmail.ToLower(), captured_filename.ToLower());
+                                    Directory.CreateDirectory(Path.GetDirectoryName(strTemporaryWorkFilePath));
                                     // Each call appends one chunk to the same work file, so chunks
-                                    // must arrive in order and one upload per lowercased name may
-                                    // be in progress at a time. The data is written as received,
-                                    // without being decoded.
+                                    // must arrive in order and one upload per sender and lowercased
+                                    // name may be in progress at a time. The data is written as
+                                    // received, without being decoded.
                                     File.AppendAllText(strTemporaryWorkFilePath, captured_data); // Let it flush it to disk..
                                     // The "lp" flag marks the final chunk. Only then is the
                                     // assembled file moved and counted; earlier chunks return
