@@ -572,7 +572,7 @@ namespace KHelperFunctions
 
                 string strSubject = "Information: Acceptance by " + email;
 
-                bResult = KMailer.fnSendEmail(toEmail, strSubject, strHtmlMessage, strResellerEmailLogoFileName, strResellerURLSubdomainReplacementText, strHybridPointURL, "", "", false, "", "", false, false, "notifications@securemail.example", "Quatefen Security", false);
+                bResult = KMailer.fnSendEmail(toEmail, strSubject, strHtmlMessage, strResellerEmailLogoFileName, strResellerURLSubdomainReplacementText, "", "", "", false, strHybridPointURL, "", false, false, "notifications@securemail.example", "Quatefen Security", false);
             }
             catch (System.Exception)
             {
@@ -1537,7 +1537,7 @@ namespace KHelperFunctions
 
                 string strSubject = "License assignment";
 
-                bResult = KMailer.fnSendEmail(strAdministratorEmailAddress, strSubject, strHtmlMessage, strResellerEmailLogoFileName, strResellerURLSubdomainReplacementText, strHybridPointURL, "", "", false, "", "", false, false, "notifications@securemail.example", "Quatefen Security", false);
+                bResult = KMailer.fnSendEmail(strAdministratorEmailAddress, strSubject, strHtmlMessage, strResellerEmailLogoFileName, strResellerURLSubdomainReplacementText, "", "", "", false, strHybridPointURL, "", false, false, "notifications@securemail.example", "Quatefen Security", false);
             }
             catch (System.Exception) {}
             return bResult;
