@@ -68,7 +68,7 @@ namespace KHelperFunctions
                         }
                         else
                         {
-                            strReturnValue = strReturnValue + "<" + strKeyString + "><![CDATA[" + value + "]]></" + strKeyString + ">";
+                            strReturnValue = strReturnValue + "<" + strKeyString + "><![CDATA[" + fnCDATAValue(value) + "]]></" + strKeyString + ">";
                         }
                     }
                 }
@@ -89,6 +89,12 @@ namespace KHelperFunctions
         public void fnClearParams()
         {
             m_dirParameters.Clear();
+        }
+
+        private static string fnCDATAValue(string strValue)
+        {
+            string strText = strValue.Replace("&quot;", "\"").Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
+            return strText.Replace("]]>", "]]]]><![CDATA[>");
         }
 
         /// <summary>
