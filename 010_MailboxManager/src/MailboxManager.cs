@@ -389,6 +389,7 @@ namespace MailboxManager
             }
             catch (Exception ex)
             {
+                bReturn = false;
                 strError = ex.Message;
             }
             return bReturn;
@@ -599,6 +600,7 @@ namespace MailboxManager
                 {
                     strDataPath += "\\";
                 }
+                fnCheckMailboxPath(strDataPath, strEmail);
                 string strStatFile = strDataPath + strEmail + "\\statistics.dat";
                 if(System.IO.File.Exists(strStatFile))
                 {
@@ -642,6 +644,7 @@ namespace MailboxManager
                 {
                     strDataPath += "\\";
                 }
+                fnCheckMailboxPath(strDataPath, strEmail);
                 string strStatFile = strDataPath + strEmail + "\\statistics.dat";
                 if (System.IO.File.Exists(strStatFile))
                 {
@@ -767,6 +770,7 @@ namespace MailboxManager
                 {
                     strDataPath += "\\";
                 }
+                fnCheckMailboxPath(strDataPath, strEmail);
                 string strStatFile = strDataPath + strEmail + "\\statistics.dat";
                 if (System.IO.File.Exists(strStatFile))
                 {
@@ -1221,8 +1225,12 @@ namespace MailboxManager
                 }
                 else
                 {
-                    lstGWA = new List<GWAEntry>();
-                    writeListToFile(strInbox, lstGWA);
+                    bReturn = false;
+                    if (!System.IO.File.Exists(strInbox))
+                    {
+                        lstGWA = new List<GWAEntry>();
+                        writeListToFile(strInbox, lstGWA);
+                    }
                 }
             }
             catch (Exception ex)
