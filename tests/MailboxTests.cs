@@ -34,6 +34,12 @@ public class MailboxTests
         Assert.Single(mailbox.readInbox("cat@corp.com", data));
         Assert.Empty(mailbox.readInbox("nobody@corp.com", data));
         Assert.NotEqual("", mailbox.strError);
+
+        GWAEntry local = Entry("g3", "ann@corp.com", "bob@corp.com", 3);
+        local.strType = "local";
+        local.strPath = "R&D/g3.gxk";
+        Assert.True(mailbox.writeGWAEntry(local, data));
+        Assert.Equal("R&D/g3.gxk", mailbox.readInbox("bob@corp.com", data).Single(e => e.gxkid == "g3").strPath);
     }
 
     [Fact]

@@ -50,9 +50,9 @@ namespace MailboxManager
                 // from setXML as 14:05:00. The text is formatted with the current culture.
                 strXml = strXml + "<dt>" + DateCreated.ToString("dd/MM/yyyy HH:mm") + "</dt>";
                 strXml = strXml + "<sub><![CDATA[" + Subject + "]]></sub>";
-                strXml = strXml + "<gxkid>" + gxkid + "</gxkid>";
-                strXml = strXml + "<path>" + strPath + "</path>";
-                strXml = strXml + "<type>" + strType + "</type>";
+                strXml = strXml + "<gxkid>" + System.Security.SecurityElement.Escape(gxkid) + "</gxkid>";
+                strXml = strXml + "<path>" + System.Security.SecurityElement.Escape(strPath) + "</path>";
+                strXml = strXml + "<type>" + System.Security.SecurityElement.Escape(strType) + "</type>";
                 strXml = strXml + "<revoked>" + bRevoked.ToString() + "</revoked>";
                 strXml = strXml + "</gwaentry>";
             }
@@ -150,6 +150,7 @@ namespace MailboxManager
             }
             catch (Exception ex)
             {
+                bSuccess = false;
             }
 
             return bSuccess;
@@ -201,11 +202,11 @@ namespace MailboxManager
             try
             {
                 strXml = "<addentry>";
-                strXml = strXml + "<gxkid>" + gxkid + "</gxkid>";
+                strXml = strXml + "<gxkid>" + System.Security.SecurityElement.Escape(gxkid) + "</gxkid>";
                 // The int is written in its plain decimal form, which setXML reads back with
                 // Convert.ToInt16.
                 strXml = strXml + "<isforwardblocked>" + isForwardBlocked + "</isforwardblocked>";
-                strXml = strXml + "<originalowner>" + originalOwner + "</originalowner>";
+                strXml = strXml + "<originalowner>" + System.Security.SecurityElement.Escape(originalOwner) + "</originalowner>";
                 // All three dates use the same minute-precision, current-culture pattern, so
                 // seconds are lost on a round trip.
                 strXml = strXml + "<dt>" + DateCreated.ToString("dd/MM/yyyy HH:mm") + "</dt>";
@@ -299,6 +300,7 @@ namespace MailboxManager
             }
             catch (Exception ex)
             {
+                bSuccess = false;
             }
 
             return bSuccess;
