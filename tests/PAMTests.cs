@@ -37,6 +37,10 @@ public class PAMTests
 
         Assert.Equal("{\"group\":\"web\",\"description\":\"\",\"url\":\"https://shop.example\",\"loginid\":\"owner\",\"password\":\"pw\",\"notes\":\"n\",\"expiry\":\"\","
             + "\"sharedrights\":[{\"email\":\"sharer@corp.com\",\"shareduntil\":\"2030-01-01\"}]}", data.fnGetJSON());
+        Assert.Equal("say \"hi\"\n", (string)Newtonsoft.Json.Linq.JObject.Parse(new PAMData { notes = "say \"hi\"\n" }.fnGetJSON())["notes"]);
+
+        Assert.False(PAMManager.PAMManager.fnSavePAMDataToFile(path, data, new List<IDENTITY_PK> { new IDENTITY_PK("owner@corp.com", "not-a-key", true) }, out error));
+        Assert.Equal(files[0], File.ReadAllBytes(path));
 
         Assert.True(PAMManager.PAMManager.fnRemoveFile(path, out error));
         Assert.False(File.Exists(path));

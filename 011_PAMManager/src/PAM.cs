@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text;
 using KHelperFunctions;
 using GXK;
 
@@ -122,6 +123,7 @@ namespace PAMManager
         public static bool fnSavePAMDataToFile(string strPAMFilePath, PAMData pamData, List<IDENTITY_PK> lstIdentities, out string strError, bool bStoreWithOwnerAccessOnly = false)
         {
             bool bSuccess = false;
+            string strBackupCopyPath = "";
             strError = "";
             try
             {
@@ -169,6 +171,7 @@ namespace PAMManager
                                     if(!File.Exists(strTempBackupLoc))
                                     {
                                         File.Copy(strPAMFilePath, strTempBackupLoc); //Make a copy
+                                        strBackupCopyPath = strTempBackupLoc;
                                         bFoundBackupLoc = true;
                                     }
                                     iCntr++;
@@ -223,6 +226,7 @@ namespace PAMManager
                                 {
                                     strError = gxkFile.Error;
                                     bSuccess = false;
+                                    fnRestoreFromBackup(strPAMFilePath, strBackupCopyPath);
                                 }
                             }
                         }
@@ -233,8 +237,25 @@ namespace PAMManager
             {
                 KHelper.fnCaptureExceptionToLogs("fnSavePAMFile", "Application", MethodBase.GetCurrentMethod().ToString(), ex, "");
                 strError = ex.Message;
+                fnRestoreFromBackup(strPAMFilePath, strBackupCopyPath);
             }
             return bSuccess;
+        }
+
+        //Puts the backup copy taken during a save back at the original path.
+        private static void fnRestoreFromBackup(string strPAMFilePath, string strBackupCopyPath)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(strBackupCopyPath) && File.Exists(strBackupCopyPath))
+                {
+                    File.Copy(strBackupCopyPath, strPAMFilePath, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                KHelper.fnCaptureExceptionToLogs("fnRestoreFromBackup", "Application", MethodBase.GetCurrentMethod().ToString(), ex, "");
+            }
         }
 
         /// <summary>
@@ -526,13 +547,13 @@ namespace PAMManager
             // Only the fields written below go into the JSON. attributes, filename and owner_email
             // are left out.
             string strJSON = "{";
-            strJSON += "\"group\":\"" + group + "\",";
-            strJSON += "\"description\":\"" + description + "\",";
-            strJSON += "\"url\":\"" + url + "\",";
-            strJSON += "\"loginid\":\"" + loginid + "\",";
-            strJSON += "\"password\":\"" + password + "\",";
-            strJSON += "\"notes\":\"" + notes + "\",";
-            strJSON += "\"expiry\":\"" + expiry + "\",";
+            strJSON += "\"group\":\"" + fnEscapeJSON(group) + "\",";
+            strJSON += "\"description\":\"" + fnEscapeJSON(description) + "\",";
+            strJSON += "\"url\":\"" + fnEscapeJSON(url) + "\",";
+            strJSON += "\"loginid\":\"" + fnEscapeJSON(loginid) + "\",";
+            strJSON += "\"password\":\"" + fnEscapeJSON(password) + "\",";
+            strJSON += "\"notes\":\"" + fnEscapeJSON(notes) + "\",";
+            strJSON += "\"expiry\":\"" + fnEscapeJSON(expiry) + "\",";
             {
                 // SHARED_RIGHTS
                 //[{email@id, shareduntil},{email@id, shareduntil}]
@@ -543,9 +564,9 @@ namespace PAMManager
                     SHARED_RIGHTS sharedRights = lstSharedRights[iCntr];
                     strJSON += "{";
                     // Sharee emails are lower-cased and trimmed so that they compare the same
-                    // however they were entered. Other fields are written as stored.
-                    strJSON += "\"email\":\"" + sharedRights.email.ToLower().Trim() + "\",";
-                    strJSON += "\"shareduntil\":\"" + sharedRights.shareduntil + "\"";
+                    // however they were entered. Other fields are written as stored, escaped for JSON.
+                    strJSON += "\"email\":\"" + fnEscapeJSON(sharedRights.email.ToLower().Trim()) + "\",";
+                    strJSON += "\"shareduntil\":\"" + fnEscapeJSON(sharedRights.shareduntil) + "\"";
                     strJSON += "}";
                     // A comma is written between entries but not after the last one, so an empty
                     // list gives "[]".
@@ -558,6 +579,38 @@ namespace PAMManager
             }
             strJSON += "}";
             return strJSON;
+        }
+
+        //Escapes a value for use inside a JSON string literal.
+        private static string fnEscapeJSON(string strValue)
+        {
+            if (strValue == null)
+            {
+                return "";
+            }
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in strValue)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    default:
+                        if (c < 0x20)
+                        {
+                            sb.Append("\\u" + ((int)c).ToString("x4"));
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+            return sb.ToString();
         }
     }
 
