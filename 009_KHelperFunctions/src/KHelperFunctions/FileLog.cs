@@ -14,39 +14,39 @@ namespace KHelperFunctions
         /// </summary>
         public static string fnLogToFile(string strMessage, int nSeverity = 4, bool bAuditable = false)
         {
-            string str = "";
+            string strReturnedPath = "";
             try
             {
-                bool flag = false;
-                bool flag2 = false;
-                string str2 = "";
+                bool bSyslogEnabled = false;
+                bool bEnablelogging = false;
+                string strLogFilePath = "";
                 if (ConfigReader.ConfigReader.fnReadWebConfigData("enablelogging") != null)
                 {
-                    flag2 = Convert.ToBoolean(ConfigReader.ConfigReader.fnReadWebConfigData("enablelogging"));
+                    bEnablelogging = Convert.ToBoolean(ConfigReader.ConfigReader.fnReadWebConfigData("enablelogging"));
                 }
                 if (ConfigReader.ConfigReader.fnReadWebConfigData("logfilepath") != null)
                 {
-                    str2 = ConfigReader.ConfigReader.fnReadWebConfigData("logfilepath");
+                    strLogFilePath = ConfigReader.ConfigReader.fnReadWebConfigData("logfilepath");
                     // The path is returned even when file logging is off, and stays empty when the
                     // setting is absent.
-                    str = str2;
+                    strReturnedPath = strLogFilePath;
                 }
                 if (ConfigReader.ConfigReader.fnReadWebConfigData("syslogenabled") != null)
                 {
-                    flag = Convert.ToBoolean(ConfigReader.ConfigReader.fnReadWebConfigData("syslogenabled"));
+                    bSyslogEnabled = Convert.ToBoolean(ConfigReader.ConfigReader.fnReadWebConfigData("syslogenabled"));
                 }
                 // File logging needs both enablelogging true and a non-empty logfilepath; system
                 // logging is decided separately, so either, both or neither may run.
-                if (flag2 && !string.IsNullOrEmpty(str2))
+                if (bEnablelogging && !string.IsNullOrEmpty(strLogFilePath))
                 {
-                    // 0x800 KB is 2048 KB per file, keeping up to 100 backups.
-                    KeyManager.KEventLogger log = new KeyManager.KEventLogger(str2) {
-                        FileSizeInKb = 0x800,
+                    // 2048 KB per file, keeping up to 100 backups.
+                    KeyManager.KEventLogger log = new KeyManager.KEventLogger(strLogFilePath) {
+                        FileSizeInKb = 2048,
                         NoOfBackups = 100
                     };
                     log.fnLog(strMessage, nSeverity, false, null);
                 }
-                if (flag)
+                if (bSyslogEnabled)
                 {
                     SysLogger.fnLog(strMessage, nSeverity, bAuditable);
                 }
@@ -54,7 +54,7 @@ namespace KHelperFunctions
             catch (Exception)
             {
             }
-            return str;
+            return strReturnedPath;
         }
     }
 }
