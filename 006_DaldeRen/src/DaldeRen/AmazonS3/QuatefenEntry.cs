@@ -250,13 +250,13 @@ namespace DaldeRen.AmazonS3
                 {
                     string
                         strTagName,
-                        str2,
-                        str3,
-                        str4, str5;
+                        strLastModified,
+                        strSize,
+                        strSharedInfo, strServerTimeStamp;
 
                     long
-                        l1,
-                        l2;
+                        lLastModified,
+                        lServerTimeStamp;
 
                     foreach (System.Xml.XmlNode child in nodeList)
                     {
@@ -274,24 +274,24 @@ namespace DaldeRen.AmazonS3
                                 }
                             case "lastmodified":
                                 {
-                                    str2 = child.InnerText;
+                                    strLastModified = child.InnerText;
                                     // An empty element leaves the previous value, while
                                     // non-numeric text makes Convert throw. The loop then stops
                                     // and the error is logged.
-                                    if (!string.IsNullOrEmpty(str2))
+                                    if (!string.IsNullOrEmpty(strLastModified))
                                     {
-                                        l1 = Convert.ToInt64(str2);
-                                        this.lastModified = DateTime.FromFileTimeUtc(l1);
+                                        lLastModified = Convert.ToInt64(strLastModified);
+                                        this.lastModified = DateTime.FromFileTimeUtc(lLastModified);
                                     }
 
                                     break;
                                 }
                             case "size":
                                 {
-                                    str3 = child.InnerText;
-                                    if (!string.IsNullOrEmpty(str3))
+                                    strSize = child.InnerText;
+                                    if (!string.IsNullOrEmpty(strSize))
                                     {
-                                        this.size = Convert.ToInt64(str3);
+                                        this.size = Convert.ToInt64(strSize);
                                     }
 
                                     break;
@@ -307,20 +307,20 @@ namespace DaldeRen.AmazonS3
                                     // element appears, earlier sharing data is not merged.
                                     this.sharedInfo = new SelsaLin.AmazonS3.SharedInfo();
 
-                                    str4 = child.InnerText;
+                                    strSharedInfo = child.InnerText;
 
-                                    this.sharedInfo.setString(str4);
+                                    this.sharedInfo.setString(strSharedInfo);
 
                                     break;
                                 }
                             case "servertimestamp":
                                 {
-                                    str5 = child.InnerText;
+                                    strServerTimeStamp = child.InnerText;
 
-                                    if (!string.IsNullOrEmpty(str5))
+                                    if (!string.IsNullOrEmpty(strServerTimeStamp))
                                     {
-                                        l2 = Convert.ToInt64(str5);
-                                        this.serverTimeStamp = DateTime.FromFileTimeUtc(l2);
+                                        lServerTimeStamp = Convert.ToInt64(strServerTimeStamp);
+                                        this.serverTimeStamp = DateTime.FromFileTimeUtc(lServerTimeStamp);
                                     }
 
                                     break;
