@@ -173,7 +173,7 @@ namespace DaldeRen
                 strMyfiles = Utility.fnGetAppBasePath() + "\\" + Constants.MY_KEYS_FOLDER;
                 strMyfiles += "\\" + Constants.KEYS_FILE;
 
-                CodeBehind.fnLogToFile("Loading identities from cache", 4, null);
+                CodeBehind.fnLogToFile("Loading identities from cache", CodeBehind.INFO, null);
 
                 //check if there is the keys.gsk file on the drive
                 if (File.Exists(strMyfiles))
@@ -244,7 +244,7 @@ namespace DaldeRen
                     }
                 }
                 else
-                    CodeBehind.fnLogToFile("File does not exist, no cache found.", 4, null);
+                    CodeBehind.fnLogToFile("File does not exist, no cache found.", CodeBehind.INFO, null);
             }
             catch (Exception ex)
             {
