@@ -5,9 +5,9 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Text;
 using KHelperFunctions;
 using GXK;
+using Newtonsoft.Json;
 
 namespace PAMManager
 {
@@ -588,29 +588,9 @@ namespace PAMManager
             {
                 return "";
             }
-            StringBuilder sb = new StringBuilder();
-            foreach (char c in strValue)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    default:
-                        if (c < 0x20)
-                        {
-                            sb.Append("\\u" + ((int)c).ToString("x4"));
-                        }
-                        else
-                        {
-                            sb.Append(c);
-                        }
-                        break;
-                }
-            }
-            return sb.ToString();
+            // JsonConvert.ToString gives the quoted literal; the quotes are written by the caller.
+            string strQuoted = JsonConvert.ToString(strValue);
+            return strQuoted.Substring(1, strQuoted.Length - 2);
         }
     }
 
