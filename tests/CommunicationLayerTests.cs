@@ -88,6 +88,8 @@ public class CommunicationLayerTests : IDisposable
         args.fnParseResult("<gwp><result>false</result><message>no</message><data><![CDATA[<x/>]]></data></gwp>");
         Assert.False(args.m_bResult);
         Assert.Equal("<x/>", args.m_strResultData);
+        args.fnParseResultGMS("<gms><result>true</result><message></message><data><![CDATA[<x/>]]></data></gms>");
+        Assert.Equal("<x/>", args.m_strResultData);
         args.fnParseResult("not xml");
         Assert.False(args.m_bResult);
         Assert.False(args.fnParseResultForClients("<gwp><result>true</result><message/><data><gwp><name>k</name><token>bad</token><response>bad</response></gwp></data></gwp>") && args.m_strResultData.Length > 0);

@@ -85,6 +85,8 @@ public class DaldeRenLocalTests
         QuatefenEntry entryCopy = new QuatefenEntry();
         entryCopy.setXML(entry.getXML());
         Assert.Equal(new object[] { entry.EntryKey, entry.LastModified, 12L, "abc" }, new object[] { entryCopy.EntryKey, entryCopy.LastModified.ToUniversalTime(), entryCopy.Size, entryCopy.MD5 });
+        entryCopy.setXML(new QuatefenEntry { EntryKey = "ann/MyFolder/" }.getXML());
+        Assert.True(entryCopy.IsFolder);
     }
 
     [Fact]
@@ -109,5 +111,7 @@ public class DaldeRenLocalTests
         QuatefenLogin other = new QuatefenLogin();
         other.fnLoadIdentitiesFromDatFile("bob", "pw");
         Assert.Empty(other.dictQuatefenIdentityContainers);
+        reloaded.fnLoadIdentitiesFromDatFile("bob", "pw");
+        Assert.True(reloaded.dictQuatefenIdentityContainers.ContainsKey("ann@corp.com"));
     }
 }

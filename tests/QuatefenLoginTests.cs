@@ -62,6 +62,10 @@ public class QuatefenLoginTests : IDisposable
         login.fnUpdatePublicKeysFromThread();
         Assert.Equal(ann[1], new Asymm().fnGetPublicIdentity("ann@corp.com", "").m_strKey);
         Assert.Null(new Asymm().fnGetPublicIdentity("gone@else.com", ""));
+        new Asymm().fnDeletePublicKeyFile("ann@corp.com", "");
+        server.Accounts[0].Identities[0].Modified = server.Accounts[0].Identities[1].Modified;
+        login.fnLoadPublicIdentity("ann.sales@corp.com;ann@corp.com");
+        Assert.Equal(ann[1], new Asymm().fnGetPublicIdentity("ann@corp.com", "").m_strKey);
     }
 
     [Fact]
@@ -116,5 +120,7 @@ public class QuatefenLoginTests : IDisposable
         Assert.Equal("", login.AuthenticateWithOkta("ann@corp.com", "ann.okta", "bad", "", ref email, ref error));
         Assert.Equal("Authentication Failure", error);
         Assert.Equal("Q-2", login.AuthenticateWithAD("CORP\\ann", "ad-pw", "", ref email, ref error));
+        server.ExternalLogins.Add(new ExternalLogin { Kind = "OKTA", Login = "eve.okta", Password = "pw", Email = "eve@else.com", QuatefenId = "Q-3" });
+        Assert.Equal("Q-3", new QuatefenLogin { WSURL = server.GWPUrl }.AuthenticateWithOkta("eve@else.com", "eve.okta", "pw", server.GWPUrl, ref email, ref error));
     }
 }

@@ -95,6 +95,10 @@ public class S3Tests
         Assert.Equal("marker", s3.getObjectAsString(id + "/~lm"));
         Assert.True(s3.deleteEntry(id + "/MyFolder/renamed.txt"));
         Assert.Equal("", s3.getObjectAsString(id + "/MyFolder/renamed.txt"));
+        Assert.True(s3.updateWithString(key + ".bak", "backup"));
+        md5 = "";
+        Assert.Equal(0, s3.getMD5(key, ref md5));
+        Assert.Equal("", md5);
     }
 
     [Fact]
@@ -105,8 +109,8 @@ public class S3Tests
             SharedFor = id, FileName = "plan.txt", OriginalFileName = "plan.txt", Size = 4, DownloadStatus = "False" };
         Assert.True(s3.addSharedEntry(id, "Owner@corp.com", share, "plan.txt"));
 
-        Assert.Equal(new List<string> { "owner@corp.com" }, S3Wrapper.fnGetIdentitiesWhoAreSharingWithMe(id + ",", Bucket, Key, Secret, Region));
-        SharedInfo record = Assert.Single(S3Wrapper.fnGetSharedFolderDetails(id, Path.Combine(local, "shares"), Bucket, Key, Secret, Region));
+        Assert.Equal(new List<string> { "owner@corp.com" }, S3Wrapper.fnGetIdentitiesWhoAreSharingWithMe(id.ToUpper() + ",", Bucket, Key, Secret, Region));
+        SharedInfo record = Assert.Single(S3Wrapper.fnGetSharedFolderDetails(id.ToUpper(), Path.Combine(local, "shares"), Bucket, Key, Secret, Region));
         Assert.Equal("owner@corp.com/MyFolder/plan.txt", record.FilePathOnServer);
 
         record.DownloadStatus = "True";

@@ -256,6 +256,10 @@ namespace CommunicationLayer_GWPAuth
 
                 // Changed code cause on DOM the innerText was showing as blank when passing Symmetric_Encrypt encrypted string as the result.
                 string strResultData = objxmlResultDoc.SelectSingleNode("/gms/data").InnerXml.ToString();
+                if (strResultData.StartsWith("<![CDATA[", StringComparison.OrdinalIgnoreCase))
+                {
+                    strResultData = objxmlResultDoc.SelectSingleNode("/gms/data").InnerText;
+                }
 
                 //Check the result stoken
                 if (strResultCode.ToLower() == "false")

@@ -207,12 +207,6 @@ namespace DaldeRen
                                     //set this data to the QuatefenSettings structure
                                     tmpQuatefenSettings.fnSetData(strData);
                                     tmpQuatefenSettings.UserPass = UserPass;
-                                    // Any existing entry for this email is removed before the
-                                    // username check, so a cached record belonging to another user
-                                    // still evicts an entry already in the dictionary.
-                                    if (dictQuatefenIdentityContainers.ContainsKey(tmpQuatefenSettings.EmailId.ToLower()))
-                                        dictQuatefenIdentityContainers.Remove(tmpQuatefenSettings.EmailId.ToLower());
-
                                     QuatefenIdentityContainer quatefenIdentityContainer = new QuatefenIdentityContainer();
                                     quatefenIdentityContainer.quatefenSettings = tmpQuatefenSettings;
                                     quatefenIdentityContainer.listGroups = new List<GroupInfo>();
@@ -225,6 +219,8 @@ namespace DaldeRen
                                     if (tmpQuatefenSettings.Username.Equals(strUsername, StringComparison.OrdinalIgnoreCase) ||
                                         tmpQuatefenSettings.EmailId.Equals(strUsername, StringComparison.OrdinalIgnoreCase))
                                     {
+                                        if (dictQuatefenIdentityContainers.ContainsKey(tmpQuatefenSettings.EmailId.ToLower()))
+                                            dictQuatefenIdentityContainers.Remove(tmpQuatefenSettings.EmailId.ToLower());
                                         dictQuatefenIdentityContainers.Add(tmpQuatefenSettings.EmailId.ToLower(), quatefenIdentityContainer);
                                     }
                                 }
@@ -626,7 +622,7 @@ namespace DaldeRen
                                                     if (emailid.ToLower().Contains(".revoked."))
                                                     {
 
-                                                        string strRevokedEmail = emailid.Substring(0, emailid.LastIndexOf(".revoked"));
+                                                        string strRevokedEmail = emailid.Substring(0, emailid.LastIndexOf(".revoked", StringComparison.OrdinalIgnoreCase));
                                                         string strRevokeIndex = emailid.Substring(emailid.LastIndexOf(".") + 1);
 
                                                         int iIndex = 0;
@@ -935,10 +931,6 @@ namespace DaldeRen
                     pi = new PublicIdentity();
                 }
 
-                // strTimeStamp is declared outside the loop, so an email with no local key reuses
-                // the timestamp of the previous email that had one. It stays "null" only until
-                // some key is found.
-                string strTimeStamp = "null";
                 string strEmailsWithTimestamps = "";
 
                 string[] emails = emailId.Split(';');
@@ -951,6 +943,7 @@ namespace DaldeRen
                     string semail = emails[i];
                     if (!string.IsNullOrEmpty(semail))
                     {
+                        string strTimeStamp = "null";
                         Asymm asymm = new Asymm();
                         PublicIdentity pitest = asymm.fnGetPublicIdentity(semail, "");
                         if (pitest != null)
@@ -1621,8 +1614,8 @@ namespace DaldeRen
                 strPayload = "<parameters>" + KSecure.SymmIOS.Encrypt(strPayload, KSecure.Constants.IOSEXCHANGE) + "</parameters>";
                 KCommunicationsLayer communicationLayer = new KCommunicationsLayer();
 
-                // The strURL parameter shadows the field. It is unused in Okta authentication, and
-                // an endpoint already loaded is reused without a new lookup.
+                // The strURL parameter shadows the field. An endpoint already loaded is reused
+                // without a new lookup; with no service point for the address, strURL is used.
                 if (!string.IsNullOrEmpty(serviceEndPoint))
                 {
                     communicationLayer.GWPWebServiceURL = serviceEndPoint;
@@ -1631,7 +1624,7 @@ namespace DaldeRen
                 {
                     fnLoadEndPoints(strUsersEmail);
 
-                    communicationLayer.GWPWebServiceURL = serviceEndPoint;
+                    communicationLayer.GWPWebServiceURL = string.IsNullOrEmpty(serviceEndPoint) ? strURL : serviceEndPoint;
                 }
 
                 KCommEventArgs e = communicationLayer.fnExecuteCommand_Sync_GWP(destination,

@@ -266,10 +266,7 @@ namespace DaldeRen.AmazonS3
                         {
                             case "entrykey":
                                 {
-                                    // The field is set directly, so IsFolder is not recomputed
-                                    // from a trailing "/"; it keeps whatever value it had before
-                                    // setXML.
-                                    this.entryKey = child.InnerText;
+                                    this.EntryKey = child.InnerText;
                                     break;
                                 }
                             case "lastmodified":

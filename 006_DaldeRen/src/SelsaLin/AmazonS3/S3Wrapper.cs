@@ -704,9 +704,8 @@ namespace SelsaLin.AmazonS3
                             }
                             catch (Exception)
                             {
-                                // Once any file fails to open, bSuccess stays false for the rest
-                                // of the loop, so no later entry is uploaded either, folders
-                                // included.
+                                // Only this file is skipped; the result reports that one failed.
+                                wasUploaded = false;
                                 bSuccess = false;
                                 if (!lstAddFailure.Contains(listFiles[i]))
                                 {
@@ -724,12 +723,9 @@ namespace SelsaLin.AmazonS3
                     {
                         request.ContentBody = string.Empty;
                     }
-                    if (bSuccess)
+                    if (wasUploaded)
                     {
-                        if (wasUploaded)
-                        {
-                            client.PutObject(request);
-                        }
+                        client.PutObject(request);
                     }
                     request = null;
                     // The stream is closed after each PutObject so that only one file is held open
@@ -1009,10 +1005,9 @@ namespace SelsaLin.AmazonS3
         }
 
         /// <summary>
-        /// Returns 0 with strMd5 set to the ETag of the first key, in key order, that starts with
-        /// strKey. The exact key sorts first among its own extensions, but if it is absent, a
-        /// longer key such as strKey + ".bak" is reported. When nothing matches, it returns 0 and
-        /// leaves strMd5 unchanged; it returns -1 on error.
+        /// Returns 0 with strMd5 set to the ETag of strKey. The exact key sorts first among its own
+        /// extensions, so a longer key such as strKey + ".bak" is never reported. When nothing
+        /// matches, it returns 0 and leaves strMd5 unchanged; it returns -1 on error.
         /// </summary>
         public int getMD5(string strKey, ref string strMd5)
         {
@@ -1032,6 +1027,8 @@ namespace SelsaLin.AmazonS3
                 ListObjectsResponse listResponse = client.ListObjects(request);
                 foreach (S3Object obj in listResponse.S3Objects)
                 {
+                    if (obj.Key != strKey)
+                        continue;
                     QuatefenEntry data = new QuatefenEntry();
 
                     data.EntryKey = strKey;
@@ -1472,6 +1469,21 @@ namespace SelsaLin.AmazonS3
             }
         }
         /// <summary>
+        /// The endpoint whose DisplayName equals strRegion, ignoring case; EUWest1 for "EUWest1" or
+        /// when nothing matches.
+        /// </summary>
+        private static Amazon.RegionEndpoint fnGetRegionEndPoint(string strRegion)
+        {
+            foreach (Amazon.RegionEndpoint r in Amazon.RegionEndpoint.EnumerableAllRegions)
+            {
+                if (strRegion.Equals(r.DisplayName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return r;
+                }
+            }
+            return Amazon.RegionEndpoint.EUWest1;
+        }
+        /// <summary>
         /// Lists the direct children of strPath: objects go in as they are and sub-folders from
         /// CommonPrefixes with size 0. "~lm" markers are skipped. Returns null with strError set on
         /// failure.
@@ -1482,12 +1494,7 @@ namespace SelsaLin.AmazonS3
             strError = "";
             try
             {
-                // Any region value ends up as EUWest1 here, since no other endpoint is looked up.
-                Amazon.RegionEndpoint endPoint = Amazon.RegionEndpoint.EUWest1;
-                if (strRegion.Equals("EUWest1", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    endPoint = Amazon.RegionEndpoint.EUWest1;
-                }
+                Amazon.RegionEndpoint endPoint = fnGetRegionEndPoint(strRegion);
                 IAmazonS3 client = new AmazonS3Client(strAccessKey, strSecret, endPoint);
                 // Backslashes become slashes and a trailing slash is ensured, so "u\MyFolder" and
                 // "u/MyFolder/" list the same level.
@@ -1576,11 +1583,7 @@ namespace SelsaLin.AmazonS3
             List<string> entries = null;
             try
             {
-                Amazon.RegionEndpoint endPoint = Amazon.RegionEndpoint.EUWest1;
-                if (strRegion.Equals("EUWest1", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    endPoint = Amazon.RegionEndpoint.EUWest1;
-                }
+                Amazon.RegionEndpoint endPoint = fnGetRegionEndPoint(strRegion);
                 IAmazonS3 client = new AmazonS3Client(strAccessKey, strSecret, endPoint);
                 string[] strArrIdentities = strCommaSeparatedIdentities.Split(',');
                 for (int i = 0; i < strArrIdentities.Length; i++)
@@ -1588,7 +1591,7 @@ namespace SelsaLin.AmazonS3
                     if (!string.IsNullOrEmpty(strArrIdentities[i]))
                     {
                         // A trailing slash is always present, so the check below never adds one.
-                        string strPath = strArrIdentities[i] + "/~GShare/";
+                        string strPath = strArrIdentities[i].ToLower() + "/~GShare/";
                         strPath = strPath.Replace("\\", "/");
                         if (!strPath.EndsWith("/"))
                         {
@@ -1645,13 +1648,9 @@ namespace SelsaLin.AmazonS3
             List<SharedInfo> entries = null;
             try
             {
-                Amazon.RegionEndpoint endPoint = Amazon.RegionEndpoint.EUWest1;
-                if (strRegion.Equals("EUWest1", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    endPoint = Amazon.RegionEndpoint.EUWest1;
-                }
+                Amazon.RegionEndpoint endPoint = fnGetRegionEndPoint(strRegion);
                 IAmazonS3 client = new AmazonS3Client(strAccessKey, strSecret, endPoint);
-                string strPath = strIdentity + "/~GShare/";                
+                string strPath = strIdentity.ToLower() + "/~GShare/";                
                 Amazon.S3.Transfer.TransferUtility utility = new Amazon.S3.Transfer.TransferUtility(client);
                 // DownloadDirectory can recreate sub-folders below the prefix, but only top-level
                 // files are read below.
@@ -1704,11 +1703,7 @@ namespace SelsaLin.AmazonS3
 
             try
             {
-                Amazon.RegionEndpoint endPoint = Amazon.RegionEndpoint.EUWest1;
-                if (strRegion.Equals("EUWest1", StringComparison.CurrentCultureIgnoreCase))
-                {
-                    endPoint = Amazon.RegionEndpoint.EUWest1;
-                }
+                Amazon.RegionEndpoint endPoint = fnGetRegionEndPoint(strRegion);
                 IAmazonS3 client = new AmazonS3Client(strAccessKey, strSecret, endPoint);
 
                 request = new PutObjectRequest();
@@ -1781,7 +1776,7 @@ namespace SelsaLin.AmazonS3
             }
             catch (Exception ex)
             {
-                if (ex is WebException)
+                if (ex is WebException || ex.InnerException is WebException)
                 {
                     bOffline = true;
                 }
