@@ -66,6 +66,9 @@ public class EventTrackingTests
             object leadId = TestEnvironment.Sql("SELECT id FROM leads WHERE email='lead@mautic.example'");
             Assert.Equal("Lee", TestEnvironment.Sql("SELECT firstname FROM leads WHERE id=@p0", leadId));
             Assert.Equal(3, TestEnvironment.Sql("SELECT leadlist_id FROM lead_lists_leads WHERE lead_id=@p0", leadId));
+            TestEnvironment.Sql("UPDATE lead_lists_leads SET manually_removed=1 WHERE lead_id=@p0", leadId);
+            Assert.True(invited.fnUpdateMautic(connection));
+            Assert.Equal(true, TestEnvironment.Sql("SELECT manually_removed FROM lead_lists_leads WHERE lead_id=@p0", leadId));
 
             EventTracking accepted = new EventTracking(EventTracking.ACCEPTED_IDENTITY, DateTime.UtcNow, "lead@mautic.example", "") { name = "Lee Ad", account_type = 0 };
             Assert.True(accepted.fnUpdateMautic(connection));

@@ -69,7 +69,7 @@ public class GDPRTests
         Assert.Equal("Called her", Xml(GDPRFunctions.GetAllGDPRNotes(folder, "ann@corp.com", out error)).SelectSingleNode("/notes/note/subject").InnerText);
 
         Assert.True(GDPRFunctions.SaveGDPRRequestToFile(folder, "ann@corp.com", "Copy of my data", "Q1", "ann@corp.com", "Access", out error));
-        Assert.True(GDPRFunctions.UpdateGDPRRequestXMLFile(Path.Combine(folder, "ann@corp.com", "Requests", "Requests.xml"), "Q1", "Done", out error));
+        Assert.True(GDPRFunctions.UpdateGDPRRequestXMLFile(Path.Combine(folder, "ann@corp.com", "Requests", "Requests.xml"), "q1", "Done", out error));
         XmlDocument requests = Xml(GDPRFunctions.GetAllGDPRRequests(folder, "ann@corp.com", out error));
         Assert.Equal("Done", requests.SelectSingleNode("/requests/request/status").InnerText);
     }

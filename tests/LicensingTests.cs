@@ -101,6 +101,7 @@ public class LicensingTests
         Assert.Equal("Please provide a valid timeout<br/>", error);
         Assert.False(LicensingFunctions.fnValidateFeaturesData(B64("{\"L1\":{\"L1F7\":\"\"}}"), out error));
         Assert.False(LicensingFunctions.fnValidateFeaturesData(B64("{\"L14\":{}}"), out error));
+        Assert.False(LicensingFunctions.fnValidateFeaturesData("not base64 json", out error));
 
         using (MySqlConnection connection = Seed())
         {

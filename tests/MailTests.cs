@@ -40,6 +40,7 @@ public class MailTests
         Assert.Contains("filename=report.txt", mail);
         Assert.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("attached text")), mail);
         Assert.False(File.Exists(attachment));
+        Assert.True(KMailer.fnSendEmail("to@corp.com", subject + "-again", "no file", "", "", strAttachmentFileName: attachment));
     }
 
     [Fact]
@@ -104,6 +105,11 @@ public class MailTests
         string parameters = "";
         Assert.True(SymmIOS.Decrypt(WebUtility.UrlDecode(link.Substring(link.IndexOf("?p=") + 3)), Constants.IOSEXCHANGE, ref parameters));
         Assert.Contains(reference, parameters);
+        string notified = Marker("notify"), recovery = Marker("recovery");
+        Assert.True(KMailManager.sendMail_Notify("owner@corp.com", "2026-06-01 10:00", "sig@corp.com", notified, "", "", "Opened", "", "portal", ""));
+        Assert.Contains(KMailManager.fnGetManagerURL().Replace("manager", "portal") + "Notifications/?id=" + notified, TestEnvironment.ReceivedMail(notified));
+        Assert.True(KMailManager.sendMail_PasswordRecoveryEmail("new@corp.com", recovery, "https://manager.corp.example", ""));
+        Assert.Contains("https://manager.corp.example/Services/S/" + recovery, TestEnvironment.ReceivedMail(recovery));
 
         string file = Marker("file");
         Assert.True(KMailManager.sendMail_DocuSignNotification("owner@corp.com", reference, "sig@corp.com", file, "Parallel"));

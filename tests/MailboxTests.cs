@@ -118,10 +118,9 @@ public class MailboxTests
         Assert.Equal("d1", mailbox.readGDPREmail("dpo@corp.com", data).Single().gxkid);
         Assert.Equal(2, mailbox.fnGetStatistics("dpo@corp.com", data).nTotalSentItemsEmails);
 
-        Directory.CreateDirectory(Path.Combine(data, "ann@corp.com"));
         ADDEntry add = new ADDEntry { gxkid = "g9", isForwardBlocked = 1, originalOwner = "ann@corp.com", DateCreated = new DateTime(2026, 6, 1), validfrom = new DateTime(2026, 6, 1), validtill = new DateTime(2026, 7, 1) };
-        Assert.True(mailbox.writeAddEntry("ann@corp.com", add, data));
-        ADDEntry read = mailbox.readADDEntry("ann@corp.com", data).Single();
+        Assert.True(mailbox.writeAddEntry("new@corp.com", add, data));
+        ADDEntry read = mailbox.readADDEntry("new@corp.com", data).Single();
         Assert.Equal(new object[] { "g9", 1, new DateTime(2026, 7, 1) }, new object[] { read.gxkid, read.isForwardBlocked, read.validtill });
 
         Assert.Equal(new List<string> { "x" }, (List<string>)Mailbox.fnDeSearaliseFromByteArray(Mailbox.fnSeraliseIntoBase64Object(new List<string> { "x" })));

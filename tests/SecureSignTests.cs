@@ -103,7 +103,7 @@ public class SecureSignTests
     public void SequentialSignersSignOneAfterTheOtherWhileTheFirstSignersMailHeldTheFile()
     {
         MailTests.MailConfig(1);
-        Create("Sequential");
+        Create("sequential");
         Assert.Contains("<result>true</result>", Put("sequential.pdf", First, "first signature", true));
         Assert.Contains("<result>true</result>", Put("sequential.pdf", Second, "second signature", true));
         Assert.Equal("Completed", Assert.Single(Created()).document_status);
@@ -139,6 +139,7 @@ public class SecureSignTests
         Assert.Equal("Sign today", Assert.Single(Created()).document_subject);
 
         Assert.True(SecureSignFunctions.fnRecallSignatoryDocumnetMetadata(reference, out error, TestEnvironment.Open(), First + "," + Second));
+        Assert.False(SecureSignFunctions.fnRecallDocumentMetaData(folder, Owner, "no-such-reference", out error));
         Assert.True(SecureSignFunctions.fnRecallDocumentMetaData(folder, Owner, reference, out error));
         Assert.Equal("Recalled", Assert.Single(Created()).document_status);
         using (MySqlConnection connection = TestEnvironment.Open())

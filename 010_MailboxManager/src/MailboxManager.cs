@@ -437,7 +437,8 @@ namespace MailboxManager
                                     if (!bFound)
                                     {
                                         st.nNewInboxEmails += 1;
-                                        st.lstTop5NewEmails.Add(lstEntries[i]);
+                                        if (st.lstTop5NewEmails.Count < 5)
+                                            st.lstTop5NewEmails.Add(lstEntries[i]);
 
                                     }
                                 }
@@ -928,7 +929,7 @@ namespace MailboxManager
                 strError = "";
                 //entry only for sender
                 fnCheckMailboxPath(strDataPath, entry.From);
-                List<GWAEntry> lstGWA = readSentItems(strSender, strDataPath);
+                List<GWAEntry> lstGWA = readSentItems(entry.From, strDataPath);
                 if (lstGWA != null)
                 {
                     GWAEntry sampleGWA = lstGWA.Find(x => x.gxkid.Equals(entry.gxkid, StringComparison.OrdinalIgnoreCase));
@@ -1322,6 +1323,7 @@ namespace MailboxManager
                     strDataPath += "\\";
                 }
                 Utility.fnCheckDirectory(strDataPath);
+                Utility.fnCheckDirectory(strDataPath + strEmail);
                 strError = "";
                 List<ADDEntry> lstADD = readADDEntry(strEmail, strDataPath);
                 if (lstADD != null)
@@ -1359,6 +1361,7 @@ namespace MailboxManager
             }
             catch (Exception ex)
             {
+                bReturn = false;
                 strError = ex.Message;
             }
             return bReturn;

@@ -175,8 +175,7 @@ namespace GWPSecureService
             try
             {
 
-                // A bad Base64 string or bad JSON is caught and logged below, and bRet keeps its
-                // value.
+                // A bad Base64 string or bad JSON is caught and logged below, and bRet is false.
                 string strContents = KHelper.fnConvertFromBase64(strFeatureExtendedConfData);
 
                 Newtonsoft.Json.Linq.JObject root = Newtonsoft.Json.Linq.JObject.Parse(strContents);
@@ -280,6 +279,7 @@ namespace GWPSecureService
             }
             catch (Exception ex)
             {
+                bRet = false;
                 KHelper.fnCaptureInfoToLogs(ex.Message, false);
             }
 

@@ -493,7 +493,7 @@ namespace KHelperFunctions
 
                 if (dbReader.Read())
                 {
-                    this.keys_id = Convert.ToInt32(dbReader["keys_id"].ToString());
+                    this.keys_id = Convert.ToInt64(dbReader["keys_id"].ToString());
                 }
 
                 if (dbReader != null)
@@ -1472,15 +1472,15 @@ namespace KHelperFunctions
                     }
                 }
 
-                // A lead already on "new-user" or "new-user-potential" is left alone.
-                // "new-user-corporate" is not in that check, so a lead already there is rewritten
-                // with the same list.
+                // A lead already on "new-user", "new-user-potential" or "new-user-corporate" is
+                // left alone.
                 if (this.event_name == EventTracking.NEW_IDENTITY)
                 {
                     bool bright_list = false;
                     bool bleadfound = false;
                     int id_new_user = fnGetListID(list, "new-user");
                     int id_new_user_potential = fnGetListID(list, "new-user-potential");
+                    int id_new_user_corporate = fnGetListID(list, "new-user-corporate");
                     sqlCmd = "SELECT * FROM lead_lists_leads WHERE lead_id=@lead_id";
                     cmd = new MySqlCommand(sqlCmd, connection);
                     cmd.Parameters.AddWithValue("@lead_id", leadid);
@@ -1490,7 +1490,8 @@ namespace KHelperFunctions
                         bleadfound = true;
                         int id = Convert.ToInt32(dbReader["leadlist_id"].ToString());
                         if (id == id_new_user ||
-                            id == id_new_user_potential)
+                            id == id_new_user_potential ||
+                            id == id_new_user_corporate)
                         {
                             bright_list = true;
                         }

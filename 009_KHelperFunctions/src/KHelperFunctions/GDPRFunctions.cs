@@ -1151,42 +1151,30 @@ namespace KHelperFunctions
                 }
                 else
                 {
+                    // Each group's text is gathered under its group id, so members whose rows
+                    // arrive apart still go into their own group; groups keep the order first seen.
+                    Dictionary<string, string> dictGroups = new Dictionary<string, string>();
                     while (myreader.Read())
                     {
-                        // Column 0 is the group id, used only to detect when a new group starts.
-                        // Columns 1 to 3 are name, group email and member email, in the SELECT
-                        // order above.
+                        // Column 0 is the group id. Columns 1 to 3 are name, group email and
+                        // member email, in the SELECT order above.
                         strName = myreader[0].ToString();
-                        myreader[0].ToString();
-                        // Each member is attached to the group opened most recently, so the output
-                        // is correct only when all rows for one group arrive together. If a group
-                        // id reappears later, its members go into whichever group is currently
-                        // open.
                         if (!lstGroups.Contains(strName))
                         {
-                            if (lstGroups.Count == 0)
-                            {
-                                strResult += "<groupinfo>";
-                            }
-                            else
-                            {
-                                // Closing the previous group and opening the next in one step
-                                // keeps exactly one groupinfo open at a time. The final close
-                                // after the loop depends on at least one row having been read,
-                                // which HasRows guarantees.
-                                strResult += "</members></groupinfo><groupinfo>";
-                            }
                             // Values are concatenated as raw text, so the result is well-formed
                             // XML only when names and emails contain no markup characters such as
                             // '<' or '&'.
-                            strResult += "<name>" + myreader[1].ToString() + "</name>";
-                            strResult += "<corporateadminemail>" + myreader[2].ToString() + "</corporateadminemail>";
-                            strResult += "<members>";
+                            dictGroups[strName] = "<groupinfo><name>" + myreader[1].ToString() + "</name>"
+                                + "<corporateadminemail>" + myreader[2].ToString() + "</corporateadminemail><members>";
                             lstGroups.Add(strName);
                         }
-                        strResult += "<member>" + myreader[3].ToString() + "</member>";
+                        dictGroups[strName] += "<member>" + myreader[3].ToString() + "</member>";
                     }
-                    strResult += "</members></groupinfo></grouplist>";
+                    foreach (string strGroupId in lstGroups)
+                    {
+                        strResult += dictGroups[strGroupId] + "</members></groupinfo>";
+                    }
+                    strResult += "</grouplist>";
                     bReturnvalue = true;
                 }
             }
@@ -2699,10 +2687,7 @@ namespace KHelperFunctions
                             if (xnode["refno"] != null)
                             {
                                 string strrefno = xnode["refno"].InnerText;
-                                // Reference numbers are compared ordinally and with case
-                                // sensitivity here, unlike the other lookups in this class, which
-                                // ignore case.
-                                if (strrefno.Equals(sRefNo))
+                                if (strrefno.Equals(sRefNo, StringComparison.OrdinalIgnoreCase))
                                 {
                                     XmlNode xmlChild = xmldoc.SelectSingleNode("/requests");
                                     XmlNode nchild = xmldoc.SelectSingleNode("/requests");

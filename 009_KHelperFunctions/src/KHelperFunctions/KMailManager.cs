@@ -673,6 +673,7 @@ namespace KHelperFunctions
         public static bool sendMail_Notify(string toEmail, string notification_datetime, string notification_from_email_identity, string refid, string details, string userhostaddress, string notification_event, string strResellerEmailLogoFileName, string strResellerURLSubdomainReplacementText, string strHybridPointURL)
         {
             string strManagerURL = fnGetManagerURL();
+            if (strResellerURLSubdomainReplacementText != "") strManagerURL = strManagerURL.Replace("manager", strResellerURLSubdomainReplacementText);
 
             bool bResult = false;
             try
@@ -1001,6 +1002,7 @@ namespace KHelperFunctions
 
             try
             {
+                if (!strManagerURL.EndsWith("/")) strManagerURL += "/";
                 string strHtmlMessage = "Hello,<br/><br/>You have requested a password recovery for your Quatefen Account. If you have not done so, then please ignore this email else please click on the following link to start your recovery process.<br/>";
 
                 strHtmlMessage += "<br/><b>******************************************</b>";

@@ -316,7 +316,10 @@ namespace KHelperFunctions
 
                             if (!string.IsNullOrEmpty(strAttachmentFileName))
                             {
-                                m_mailMessage.Attachments.Add(new System.Net.Mail.Attachment(strAttachmentFileName));
+                                if (System.IO.File.Exists(strAttachmentFileName))
+                                {
+                                    m_mailMessage.Attachments.Add(new System.Net.Mail.Attachment(strAttachmentFileName));
+                                }
                             }
                             m_mailMessage.Subject = strSubject;
                             m_mailMessage.Body = strEmailBody;

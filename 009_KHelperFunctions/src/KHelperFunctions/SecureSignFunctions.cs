@@ -1727,7 +1727,7 @@ namespace KHelperFunctions
                                         securedocumentparent1.ReplaceChild(node, parentnode);
                                         doc.ReplaceChild(securedocumentparent1, securedocumentparent);
                                     }
-                                    if (Status.Equals("In Progress",StringComparison.OrdinalIgnoreCase) && orderOfSigning.Equals("Sequential"))
+                                    if (Status.Equals("In Progress",StringComparison.OrdinalIgnoreCase) && orderOfSigning.Equals("Sequential", StringComparison.OrdinalIgnoreCase))
                                     {
                                         string notifynextsignatory = "";
                                         signStatus = updateNextSignatory(strReferanceNo,Status, strIndividualFolderPath, signatoryInfo1, count1, node.InnerXml, orderOfSigning, out notifynextsignatory,
@@ -2531,14 +2531,14 @@ namespace KHelperFunctions
                                         securedocumentparent1.AppendChild(node);
                                         doc.ReplaceChild(securedocumentparent1, securedocumentparent);
                                     }
+                                    doc.Save(secureSignMetadataFileDocOwner);
+                                    KHelper.EncryptFileData(secureSignMetadataFileDocOwner);
+                                    isdeleted = true;
                                     break;
                                 }
                             }
                         }
                     }
-                    doc.Save(secureSignMetadataFileDocOwner);
-                    KHelper.EncryptFileData(secureSignMetadataFileDocOwner);
-                    isdeleted = true;
                 }
                 else
                 {
@@ -2825,6 +2825,7 @@ namespace KHelperFunctions
             }
             catch (Exception ex)
             {
+                isSaved = false;
                 KHelper.fnCaptureExceptionToLogs("SecureSignFunctions", "Application",
                     System.Reflection.MethodBase.GetCurrentMethod().ToString(), ex, "");
             }
