@@ -32,6 +32,8 @@ public class GXKHandlerTests
         Assert.Equal("the-key-text", KAdminGXKManager.fnReadDecryptionKeyFromGXK(path, Bob[0], "bob@corp.com", out error));
         Assert.Equal("", KAdminGXKManager.fnReadDecryptionKeyFromGXK(path, Stranger[0], "bob@corp.com", out error));
         Assert.NotEqual("", error);
+        Assert.Equal("", KAdminGXKManager.fnReadDecryptionKeyFromGXK(path + ".missing", Bob[0], "bob@corp.com", out error));
+        Assert.NotEqual("", error);
 
         Assert.True(KAdminGXKManager.fnCheckIfEmailHasAccessToGXK(path, new List<string> { "carol@corp.com", "BOB@corp.com" }, out error));
         Assert.False(KAdminGXKManager.fnCheckIfEmailHasAccessToGXK(path, new List<string> { "carol@corp.com" }, out error));

@@ -43,5 +43,7 @@ public class GanttTests
         Assert.Equal(new[] { 7, 1, 2, 0 }, new[] { "key", "predecessorId", "successorId", "type" }.Select(k => (int)model["dependencies"][0][k]));
         Assert.Equal("Ann", (string)model["resources"][0]["text"]);
         Assert.Equal(new[] { 9, 2, 3 }, new[] { "key", "taskId", "resourceId" }.Select(k => (int)model["resourceAssigments"][0][k]));
+        var start = (DevExpress.Web.ASPxTreeList.TreeListDateTimeColumn)new DevExpress.Web.ASPxGantt.Internal.TreeListInitializer(gantt).CreateAndInitializeTreeList().Columns["Start"];
+        Assert.Equal("dd/MM/yyyy hh:mm tt", start.PropertiesDateEdit.EditFormatString);
     }
 }

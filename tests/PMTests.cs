@@ -16,6 +16,8 @@ public class PMTests
         string data;
         Assert.True(PM.fnGetData("alice@example.com", "user-key", "gp.txt", out data, out error));
         Assert.Equal("s3cret", data);
+        Assert.False(PM.fnGetData("alice@example.com", "wrong-key", "gp.txt", out data, out error));
+        Assert.NotEqual("", error);
         Assert.NotEqual("s3cret", File.ReadAllText(Path.Combine(TestEnvironment.Folder("gss"), "pm", "alice@example.com", "gp.txt")));
 
         Assert.False(PM.fnGetData("alice@example.com", "user-key", "missing.txt", out data, out error));
@@ -43,6 +45,8 @@ public class PMTests
         Assert.True(PM.fnIsPMPresentForUser("carl user"));
         Assert.True(PM.fnRemovePMForUser("carl user"));
         Assert.False(File.Exists(Path.Combine(gss, "pm", "carl_user", "gp.txt")));
+        Assert.False(PM.fnIsPMPresentForUser(".."));
+        Assert.False(PM.fnRemovePMForUser(".."));
     }
 
     [Fact]
@@ -64,6 +68,8 @@ public class PMTests
         XmlNodeList tokens = second.SelectNodes("/data/email/secondary/password/token");
         Assert.Equal(2, tokens.Count);
         Assert.Equal(token, tokens[0].InnerText);
+        TestEnvironment.RemoveApplianceConfig();
+        Assert.False(PM.fnGetSecondaryPasswordData("b@x.com", "k", out data, false, out error));
     }
 
     [Fact]

@@ -541,6 +541,10 @@ namespace PMManager
                 {
                     string strPrimaryFolder = Path.Combine(strGSSFolderPath, "pm");
                     string strSecondaryFolder = Path.Combine(strPrimaryFolder, strUserName);
+                    if (!fnIsInsideFolder(strPrimaryFolder, strSecondaryFolder))
+                    {
+                        return false;
+                    }
                     if (Directory.Exists(strPrimaryFolder))
                     {
                         // Presence means only that the user's folder exists; its files are not
@@ -579,6 +583,10 @@ namespace PMManager
                 {
                     string strPrimaryFolder = Path.Combine(strGSSFolderPath, "pm");
                     string strSecondaryFolder = Path.Combine(strPrimaryFolder, strUserName);
+                    if (!fnIsInsideFolder(strPrimaryFolder, strSecondaryFolder))
+                    {
+                        return false;
+                    }
                     if (Directory.Exists(strPrimaryFolder) && Directory.Exists(strSecondaryFolder))
                     {
                         // Only gp.txt is deleted; the user folder and sp.txt remain, and
@@ -652,10 +660,11 @@ namespace PMManager
                         {
                             temp = sw.ReadToEnd();
                         }
-                        // The decrypt result is not checked, so a wrong key still returns true
-                        // with whatever strData the decrypt left, possibly empty.
-                        KSecure.SymmIOS.Decrypt(temp, strKey + pmkey, ref strData);
-                        bRet = true;
+                        bRet = KSecure.SymmIOS.Decrypt(temp, strKey + pmkey, ref strData);
+                        if (!bRet)
+                        {
+                            strError = "Unable to decrypt the data";
+                        }
                     }
                     else
                     {
@@ -837,16 +846,16 @@ namespace PMManager
                             strData += "</email>";
                         }
                     }
+                    bRet = true;
                 }
                 else
                 {
                     strError = "Unable to get hybrid configurations";
                     KHelper.fnCaptureInfoToLogs(strError, false);
                 }
-                // The closing tag is added and true returned even when configuration could not be
-                // read, giving "<data></data>" with strError set.
+                // The closing tag is added even when configuration could not be read, giving
+                // "<data></data>" with strError set and false returned.
                 strData += "</data>";
-                bRet = true;
             }
             catch (Exception)
             {

@@ -305,6 +305,10 @@ namespace GXKHandler
                         strError = gxkFile.Error;
                     }
                 }
+                else
+                {
+                    strError = gxkFile.Error;
+                }
             }
             catch (Exception ex)
             {

@@ -223,7 +223,7 @@ namespace DevExpress.Web.ASPxGantt.Internal {
 				if(string.IsNullOrEmpty(dateNoTimeColumn.PropertiesDateEdit.EditFormatString)) {
 					// An empty edit format is taken from the display format, and from "G" when
 					// that is also empty.
-					dateNoTimeColumn.PropertiesDateEdit.EditFormatString = string.IsNullOrEmpty(dateNoTimeColumn.DisplayFormat) ? "G" : dateNoTimeColumn.DisplayFormat;
+					dateNoTimeColumn.PropertiesDateEdit.EditFormatString = string.IsNullOrEmpty(dateNoTimeColumn.PropertiesDateEdit.DisplayFormatString) ? "G" : dateNoTimeColumn.PropertiesDateEdit.DisplayFormatString;
 				}
 			}
 			if(treeListcolumn is TreeListColorEditColumn) {
