@@ -65,6 +65,7 @@ public class S3Tests
 
         string error;
         Assert.Equal(3, S3Wrapper.fnGetMyFolderDetails(id + "/MyFolder/", Bucket, Key, Secret, Region, out error).Count);
+        Assert.True(Assert.Single(S3Wrapper.fnGetMyFolderDetails(id + "/", Bucket, Key, Secret, Region, out error)).ContainsSubFolder);
         Assert.Contains(id + "/MyFolder/b.txt", S3Wrapper.getEntriesForWeb(id + "/MyFolder/", Bucket, Key, Secret, Region).Keys);
     }
 
@@ -78,6 +79,15 @@ public class S3Tests
 
         Assert.Equal(new DateTime(2026, 5, 1, 8, 0, 0, DateTimeKind.Utc).ToFileTimeUtc().ToString(), s3.getObject(path, local, copy));
         Assert.Equal("document text", File.ReadAllText(copy));
+        using (System.Threading.ManualResetEventSlim done = new System.Threading.ManualResetEventSlim())
+        {
+            string completedKey = null;
+            s3.DownloadComplete = (sender, e) => { completedKey = ((transferComplete)e).strKey; done.Set(); };
+            s3.getObjectAsync(path, local, local + "\\async.txt");
+            Assert.True(done.Wait(10000));
+            Assert.Equal(key, completedKey);
+            Assert.Equal("document text", File.ReadAllText(local + "\\async.txt"));
+        }
         Assert.Equal("document text", s3.getObjectAsString(key));
         Assert.Equal("document text", System.Text.Encoding.UTF8.GetString(s3.getObjectAsByteArray(key)));
         string md5 = "", stamp = "";

@@ -463,12 +463,21 @@ namespace SelsaLin.AmazonS3
                     // batch silently.
                     int nCount = k.Where(x => x == '/').Count();
                     if (nCount >= 2)
+                    {
+                        // The service accepts at most 1000 keys per multi-object delete, so a
+                        // full batch is sent before the next key starts a new one.
+                        if (request.Objects.Count == 1000)
+                        {
+                            client.DeleteObjects(request);
+                            request = new DeleteObjectsRequest();
+                            request.BucketName = bucketName;
+                        }
                         request.AddKey(k);
+                    }
                 }
 
-                // All keys go in one request. The service accepts at most 1000 keys per
-                // multi-object delete, and an empty key list is rejected, so both cases end in the
-                // catch and return false.
+                // The last batch goes in one request. An empty key list is rejected, so that case
+                // ends in the catch and returns false.
                 client.DeleteObjects(request);
             }
             catch (Exception ex)
@@ -1283,9 +1292,11 @@ namespace SelsaLin.AmazonS3
                 AsyncCallback callBack = new AsyncCallback(downloadCompletion);
                 tDownload.WriteObjectProgressEvent += transferRequest_WriteObjectProgressEvent;
 
-                // The returned task is not kept. A download failure after this point is neither
-                // logged nor reported through DownloadComplete.
-                transferRequest.DownloadAsync(tDownload);
+                // A finished download reaches downloadCompletion with the key as AsyncState. A
+                // download failure after this point is neither logged nor reported through
+                // DownloadComplete.
+                System.Threading.Tasks.TaskCompletionSource<bool> completion = new System.Threading.Tasks.TaskCompletionSource<bool>(tDownload.Key);
+                transferRequest.DownloadAsync(tDownload).ContinueWith(t => { completion.SetResult(true); callBack(completion.Task); }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
             }
 
             catch (Exception e)
@@ -1560,6 +1571,14 @@ namespace SelsaLin.AmazonS3
                         data.EntryKey = strKey;
 
                         data.Size = 0;
+                        // With the "/" delimiter, a sub-folder of this folder comes back as a
+                        // common prefix of its own listing.
+                        ListObjectsRequest temp1 = new ListObjectsRequest();
+                        temp1.BucketName = strBucket;
+                        temp1.Marker = strPrefix;
+                        temp1.Prefix = strPrefix;
+                        temp1.Delimiter = "/";
+                        data.ContainsSubFolder = client.ListObjects(temp1).CommonPrefixes.Count > 0;
                         entries.Add(data);
                     }
                     request.Marker = listResponse.NextMarker;
