@@ -84,6 +84,8 @@ public class AuditTests
             string export = AuditLogV1Service.fnReadFromAuditDatabase("", "2026-03-08", "2026-03-08", connection);
             var entries = (List<AuditLogV1>)new BinaryFormatter().Deserialize(new MemoryStream(Convert.FromBase64String(KZip.fnDecompressStringData(export))));
             Assert.Equal("Open", Assert.Single(entries).strAction);
+            Assert.Equal("café ü", KZip.fnDecompressStringData(KZip.fnCompressStringData("café ü")));
+            Assert.Equal("café ü", KZip.fnExtractGWAString(KZip.fnCreateGWAString("café ü")));
             Assert.Equal("", AuditLogV1Service.fnReadFromAuditDatabase("", "2026-01-01", "2026-01-01", connection));
         }
     }

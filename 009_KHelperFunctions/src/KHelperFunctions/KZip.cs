@@ -6,8 +6,7 @@ namespace KHelperFunctions
 {
     /// <summary>
     /// Gzip and Base64 helpers. Compression encodes text with the given Encoding, which defaults to
-    /// UTF-8. Decompression turns each byte into one char, so only single-byte text comes back
-    /// unchanged.
+    /// UTF-8, and decompression decodes UTF-8.
     /// </summary>
     public class KZip
     {
@@ -85,15 +84,16 @@ namespace KHelperFunctions
             
             dataBuffer = new byte[1024];
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            // The decoder keeps a character split across two chunks whole.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             int count;
 
             // Reads in 1024-byte chunks until Read returns 0 at the end of the stream.
             while ((count = zip.Read(dataBuffer, 0, dataBuffer.Length)) != 0)
             {
-                for (int iCount = 0; iCount < count; iCount++)
-                {
-                    sb.Append((char)dataBuffer[iCount]);
-                }
+                char[] chars = new char[decoder.GetCharCount(dataBuffer, 0, count)];
+                decoder.GetChars(dataBuffer, 0, count, chars, 0);
+                sb.Append(chars);
             }
 
             zip.Close();
@@ -173,14 +173,15 @@ namespace KHelperFunctions
 
             dataBuffer = new byte[1024];
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            // The decoder keeps a character split across two chunks whole.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             int count;
 
             while ((count = zip.Read(dataBuffer, 0, dataBuffer.Length)) != 0)
             {
-                for (int iCount = 0; iCount < count; iCount++)
-                {
-                    sb.Append((char)dataBuffer[iCount]);
-                }
+                char[] chars = new char[decoder.GetCharCount(dataBuffer, 0, count)];
+                decoder.GetChars(dataBuffer, 0, count, chars, 0);
+                sb.Append(chars);
             }
 
             zip.Close();
