@@ -9,11 +9,11 @@ using Xunit;
 
 public class MailTests
 {
-    internal static void MailConfig(int serverType)
+    internal static void MailConfig(int serverType, int smtpPort = 2525)
     {
         TestEnvironment.WriteApplianceConfig("<general><emailservertype>" + serverType + "</emailservertype>"
             + "<email_html>" + SymmIOS.Encrypt("<div class=\"frame\">$EMAIL_MESSAGE$</div>", Constants.IOSEXCHANGE) + "</email_html>"
-            + "<smtpserver>127.0.0.1</smtpserver><smtpport>2525</smtpport><smtploginid>mailer</smtploginid>"
+            + "<smtpserver>127.0.0.1</smtpserver><smtpport>" + smtpPort + "</smtpport><smtploginid>mailer</smtploginid>"
             + "<smtp_secured_password>" + SymmIOS.Encrypt("smtp-pass", Constants.IOSEXCHANGE) + "</smtp_secured_password><smtpissecured>false</smtpissecured><smtp_mail_from>notifications@corp.com</smtp_mail_from>"
             + "<exchange_url>https://exchange.corp.example/EWS/Exchange.asmx</exchange_url><exchange_user>mailer@corp.com</exchange_user>"
             + "<exchange_secured_password>" + SymmIOS.Encrypt("ews-pass", Constants.IOSEXCHANGE) + "</exchange_secured_password></general>");
@@ -41,6 +41,11 @@ public class MailTests
         Assert.Contains(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("attached text")), mail);
         Assert.False(File.Exists(attachment));
         Assert.True(KMailer.fnSendEmail("to@corp.com", subject + "-again", "no file", "", "", strAttachmentFileName: attachment));
+
+        File.WriteAllText(attachment, "attached text");
+        MailConfig(1, 1);
+        Assert.False(KMailer.fnSendEmail("to@corp.com", subject + "-failed", "no server", "", "", strAttachmentFileName: attachment, bDeleteAttachment: false));
+        File.WriteAllText(attachment, "the attachment is closed");
     }
 
     [Fact]

@@ -363,6 +363,11 @@ namespace KHelperFunctions
                                     bSentOK = false;
                                     KHelper.fnCaptureInfoToLogs("Failed to send email using the SMTP Server: " + exSendEmail.Message, false);
                                 }
+                                finally
+                                {
+                                    // Closes the attachment's file stream after a failed send too.
+                                    m_mailMessage.Attachments.Dispose();
+                                }
                             }
 
 							//delete attachment
