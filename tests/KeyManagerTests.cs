@@ -54,6 +54,7 @@ public class KeyManagerTests
         string log = File.ReadAllText("/tmp/backend-tests/backend.log");
         Assert.Contains("Warning", log);
         Assert.Contains("key manager log line", log);
+        File.Open("/tmp/backend-tests/backend.log", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
     }
 
     /// <summary>In an application domain of its own (so no other part has configured log4net) with syslogenabled true.</summary>

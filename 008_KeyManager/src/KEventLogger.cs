@@ -184,6 +184,14 @@ namespace KeyManager
                         m_oStreamWriter = null;
                         fnGetBackup(oFileInfo);
                     }
+                    // The stream is closed after each message too, so no handle stays open between
+                    // calls and a new logger per message leaves none behind.
+                    if (m_oFileStream != null)
+                    {
+                        m_oFileStream.Close();
+                        m_oFileStream = null;
+                        m_oStreamWriter = null;
+                    }
                 }
             }
             catch (Exception ex)
