@@ -562,6 +562,8 @@ namespace CommunicationLayer_GWPAuth
             // This is reset on every call, so CertificateError describes only the latest GWP call.
             m_bCertificateError = false;
             MyPolicy objMyPolicy = new MyPolicy();
+            // Registered for this call, so a failed certificate check leaves its data in errCert.
+            ServicePointManager.CertificatePolicy = objMyPolicy;
             try
             {
                 objGWPService.Timeout = m_nTimeOut;
@@ -884,6 +886,14 @@ namespace CommunicationLayer_GWPAuth
         public bool CheckValidationResult(System.Net.ServicePoint srvPoint, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Net.WebRequest request, int certificateProblem)
         {
             // Under ICertificatePolicy, a certificateProblem of zero means no problem was found.
+            if (certificateProblem != 0)
+            {
+                errCert = new CertData();
+                errCert.strSerialNumberString = certificate.GetSerialNumberString();
+                errCert.strIssuedBy = certificate.Issuer;
+                errCert.strName = certificate.Subject;
+                errCert.strDateTime = certificate.GetExpirationDateString();
+            }
             return certificateProblem == 0;
         }
     }
